@@ -1,0 +1,30 @@
+using Unity.Netcode;
+
+public class AlliesMCVTransform : OtherBuilding {
+    private void Update() {
+        if (IsHost) {
+            if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 1 && IsHost) {
+                if (playDefault) {
+                    Rpcs.SpawnBuilding("Allies Construction Yard", assignedHwid.Value,
+                        transform.position,
+                        transform.rotation, health.Value, true);
+                    Rpcs.DespawnObject(NetworkObjectId);
+                } else {
+                    Rpcs.SpawnUnit("Allies MCV", assignedHwid.Value, transform.position,
+                        transform.rotation,
+                        health.Value, NetworkManager.Singleton.LocalClientId);
+                    Rpcs.DespawnObject(NetworkObjectId);
+                }
+            }
+        }
+    }
+
+    public override void PlayAnimation() {
+        if (IsHost) {
+            if (playDefault)
+                animator.Play(defaultAnimation);
+            else
+                animator.Play(backwardsAnimation);
+        }
+    }
+}

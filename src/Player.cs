@@ -1,0 +1,101 @@
+using System.Collections;
+using Unity.Netcode;
+using UnityEngine;
+
+public class Player : NetworkBehaviour {
+    public static Player instance;
+
+    [Header("References")]
+    [SerializeField] private GameObject playerHud;
+
+    public UI_ProductionTab productionTab;
+
+    public float fps;
+    public float ping;
+    public float rpcPing;
+
+    public NetworkVariable<NetworkString> playerName = new();
+    public NetworkVariable<NetworkString> playerHwid = new();
+    public NetworkVariable<Color32> playerColor = new();
+
+    // Start is called before the first frame update
+    private IEnumerator Start() {
+        var loop = true;
+        float current = 0;
+        var maxTime = 15;
+
+        while (loop) {
+            if (IsLocalPlayer) {
+                instance = this;
+                StartCoroutine(FPS());
+                StartCoroutine(Ping());
+                StartCoroutine(RPCPing());
+                if (LobbyManager.instance != null) playerHud.SetActive(false);
+
+                loop = false;
+            }
+            else {
+                playerHud.SetActive(false);
+            }
+
+            yield return new WaitForSeconds(0.1f);
+            current += 0.1f;
+            if (current >= maxTime) loop = false;
+        }
+    }
+
+    private IEnumerator FPS() {
+        while (true) {
+            fps = (int) (1f / Time.unscaledDeltaTime);
+            yield return new WaitForSeconds(1);
+        }
+    }
+
+    private IEnumerator Ping() {
+        string address = XMLMasterServer.LoadAddress(Utilities.GetDataDirectory(""));
+        while (true) {
+            UnityEngine.Ping pingAddress = new UnityEngine.Ping(address);
+            yield return new WaitUntil(() => pingAddress.isDone);
+            ping = pingAddress.time;
+            yield return new WaitForSeconds(1);
+        }
+    }
+    
+    private IEnumerator RPCPing() {
+        while(true) {
+            SendRPCCheckServerRpc(NetworkManager.Singleton.LocalClientId);
+            yield return new WaitForSeconds(1);
+        }
+    }
+
+    [ServerRpc(RequireOwnership = false)]
+    public void SetPlayerDataServerRpc(string playerName, string hwid) {
+        this.playerName.Value = playerName;
+        playerHwid.Value = hwid;
+    }
+
+    [ServerRpc(RequireOwnership = false)]
+    public void SetPlayerColorServerRpc(Color32 color) {
+        playerColor.Value = color;
+    }
+
+    [ServerRpc(RequireOwnership = false)]
+    private void SendRPCCheckServerRpc(ulong clientid) {
+        var clientRpcParams = new ClientRpcParams {
+            Send = new ClientRpcSendParams {
+                TargetClientIds = new[] {
+                    clientid
+                }
+            }
+        };
+        SendRPCCheckClientRpc(System.DateTime.Now, clientRpcParams);
+    }
+    
+    [ClientRpc]
+    private void SendRPCCheckClientRpc(System.DateTime time, ClientRpcParams clientRpcParams = default) {
+        var span = System.DateTime.Now - time;
+        double result = span.TotalSeconds;
+        
+        rpcPing = (float)result;
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.AI;
+using Unity.Netcode;
+
+public class WebServer : NetworkBehaviour
+{
+
+}
