@@ -253,13 +253,13 @@ public class FormationsController : MonoBehaviour
 
     public void CircleFormation()
     {
-        formation = new CircleFormation(unitSpacing: unitSpacing, 360);
+        formation = new CircleFormation(spacing: unitSpacing, 360);
         formationS = "Ci";
     }
 
     public void TriangleFormation()
     {
-        formation = new TriangleFormation(unitSpacing, forward: true, invert: false);
+        formation = new TriangleFormation(unitSpacing, centerUnits: true, pivotInMiddle: false);
         formationS = "Tr";
     }
 
@@ -271,7 +271,7 @@ public class FormationsController : MonoBehaviour
 
     public void RectangleFormation()
     {
-        formation = new RectangleFormation(rectangleColumnCount, unitSpacing, forward: true, pivotInMiddle);
+        formation = new RectangleFormation(rectangleColumnCount, unitSpacing, centerUnits: true, pivotInMiddle);
         formationS = "Re";
     }
 }

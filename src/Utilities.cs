@@ -24,7 +24,7 @@ public static class Utilities
         return result;
     }
 
-    public static int CreateGuid(int amountOfNumbers)
+    public static int CreateGuid(int amountOfNumbers = 9)
     {
         List<int> vs = new List<int>();
         string value = "";
@@ -43,7 +43,7 @@ public static class Utilities
         return int.Parse(value);
     }
 
-    public static bool CheckIfFileExists(string filePath, string fileName, bool deleteFile)
+    public static bool CheckIfFileExists(string filePath, string fileName, bool deleteFile = false)
     {
 
         string path = string.Format("{0}/{1}", filePath, fileName);
@@ -153,7 +153,7 @@ public static class Utilities
     /// </summary>
     /// <param name="thisObject">Reference transform of current object.</param>
     /// <param name="color">The value that the overide value will be set to.</param>
-    public static void SetColorLocal(GameObject thisObject, Color32 color)
+    public static void SetColorLocal(this GameObject thisObject, Color32 color)
     {
         SkinnedMeshRenderer[] renderers = thisObject.GetComponentsInChildren<SkinnedMeshRenderer>();
 
