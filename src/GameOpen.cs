@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using Unity.Collections;
 using Unity.Netcode;
+using Unity.Netcode.Transports.UTP;
+using UnityEngine.SceneManagement;
 
 public class GameOpen : NetworkBehaviour
 {
@@ -32,7 +34,7 @@ public class GameOpen : NetworkBehaviour
 
         yield return new WaitUntil(() =>
         {
-            return Utilities.CheckIfFileExists(Utilities.GetDataDirectory(""), "Server.xml");
+            return Utilities.CheckIfFileExists(Utilities.GetDataDirectory(""), XMLMasterServer.xmlName + ".xml");
         });
         yield return new WaitUntil(() =>
         {
@@ -46,5 +48,19 @@ public class GameOpen : NetworkBehaviour
         {
             return UI_MainMenu.instance != null;
         });
+
+        if (isGameServer)
+        {
+            SceneManager.LoadScene(XMLGameQueue.instance.GetMap("game", Utilities.GetDataDirectory(Utilities.GameQueuePath)));
+        }
+        else if (isMasterServer)
+        {
+            SQLDataService dataService = new SQLDataService("players.db", "gameQueue.db");
+            dataService.CreatePlayersDatabase();
+            dataService.CreateGameQueueDatabase();
+            FindObjectOfType<UnityTransport>().ConnectionData.Port = XMLMasterServer.LoadPort(Utilities.GetDataDirectory(""));
+            NetworkManager.Singleton.StartHost();
+            UI_MainMenu.instance.InitHost();
+        }
     }
 }

@@ -308,6 +308,7 @@ public class GameStart : NetworkBehaviour
             }
         }
 
+        gameReady.Value = true;
         Utilities.CheckIfFileExists(Utilities.GetDataDirectory("/"), "local.xml", true);
     }
 }

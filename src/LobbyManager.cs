@@ -237,7 +237,7 @@ public class LobbyManager : NetworkBehaviour
                     yield return new WaitUntil(() => Utilities.CheckIfFileExists(Utilities.GetDataDirectory(Utilities.GameQueuePath), "game.xml"));
                     System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo()
                     {
-                        FileName = Utilities.GetMainDirectory() + "/RA3 Unity.exe",
+                        FileName = System.Environment.ProcessPath,
                         Arguments = "-game"
                     });
 
