@@ -39,6 +39,7 @@ public static class PlayerPrefab
         cameraObject.transform.SetParent(root.transform, false);
         playerCamera.playerCamera = cameraObject.AddComponent<Camera>();
         cameraObject.AddComponent<AudioListener>();
+        Wire.Set(cameraObject.AddComponent<Screenshot>(), "camera", playerCamera.playerCamera);
         Wire.Set(playerCamera, "terrainMask", terrainMask);
 
         Wire.Set(selection, "formations", formations);

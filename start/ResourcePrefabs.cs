@@ -114,7 +114,6 @@ public static class ResourcePrefabs
 
         peacekeeper.showAbility = true;
         peacekeeper.abilityImage = shieldImage;
-        peacekeeper.currentAnimation = "Weapon Idle";
         peacekeeper.idleAnimation = "Weapon Idle";
         peacekeeper.moveAnimation = "Weapon Run";
         peacekeeper.attackAnimation = "Weapon Fire";
@@ -214,7 +213,6 @@ public static class ResourcePrefabs
         unit.healthUIObject = HealthBar(root.transform, size.y + 2, unit, null);
         unit.ghostPrefab = Resources.Load(ghostPath) as GameObject;
         unit.created = Clip(name + " Created");
-        Wire.Set(unit, "selected", Clip(name + " Selected"));
         return unit;
     }
 

@@ -307,7 +307,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get => space == null ? localRotation : space.rotation * localRotation;
-            set => localRotation = space == null ? value : Quaternion.Inverse(space.rotation) * value;
+            set => localRotation = Quaternion.Normalize(space == null ? value : Quaternion.Inverse(space.rotation) * value);
         }
 
         public Vector3 eulerAngles
