@@ -68,7 +68,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
         public Material(Shader shader) { }
 
