@@ -94,7 +94,7 @@ public class Player : NetworkBehaviour {
     [ClientRpc]
     private void SendRPCCheckClientRpc(System.DateTime time, ClientRpcParams clientRpcParams = default) {
         var span = System.DateTime.Now - time;
-        double result = span.TotalSeconds;
+        double result = span.TotalMilliseconds;
         
         rpcPing = (float)result;
     }
