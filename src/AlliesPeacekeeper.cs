@@ -150,6 +150,11 @@ public class AlliesPeacekeeper : Unit
         else
         {
             unitCanAttack = false;
+            if (attackTick != null)
+            {
+                StopCoroutine(attackTick);
+                attackTick = null;
+            }
             takeDamageReduction = true;
             agent.speed = shieldWalkSpeed;
             moveAnimation = shieldWalk;

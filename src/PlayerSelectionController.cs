@@ -108,7 +108,7 @@ public class PlayerSelectionController : NetworkBehaviour
                     }
                     else
                     {
-                        if (selectedUnits.Contains(unit))
+                        if (!selectedUnits.Contains(unit))
                         {
                             if (unit.healthUIObject != null)
                             {

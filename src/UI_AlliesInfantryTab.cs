@@ -84,7 +84,7 @@ public class UI_AlliesInfantryTab : MonoBehaviour {
                     AlliesPeacekeeper();
                 }
             }
-        }else if(state == 1){
+        }else if(state == 1 && alliesBarracks.peacekeeperCount.Value > 0){
 
             // Building is under construction, pause it
             if(building.onHold.Value == false && hitObjects[0] == currentTimer.gameObject){

@@ -101,6 +101,7 @@ public class Unit : NetworkBehaviour
                 }
                 agent.isStopped = true;
                 agent.enabled = false;
+                currentAnimation = deathAnimation;
                 animator.Play(deathAnimation);
                 Destroy(agent);
                 deathTick = StartCoroutine(UnitDeath());
@@ -253,7 +254,7 @@ public class Unit : NetworkBehaviour
                         //check for targets to attack to initialize a attack tick
                         else if (unitsInRange.Count > 0 && attackingBuilding == null)
                         {
-                            Unit unit = unitsInRange[0];
+                            Unit unit = unitsInRange.Find(u => allowFriendlyFire == (u.assignedHwid.Value == assignedHwid.Value)) ?? unitsInRange[0];
 
                             //update and attack to attack the first avaliable target in the list
                             if (agent.isStopped)
