@@ -4,7 +4,7 @@ namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        private string state;
+        internal string state;
         private float startTime;
 
         // Playing the state that already plays keeps its time.

@@ -735,10 +735,13 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e)
             {
-                Console.WriteLine($"{e.InnerException?.GetType().Name}: {e.InnerException?.Message} ({c.GetType().Name}.{name} on {c.name})\n{e.InnerException?.StackTrace}");
+                Report(e.InnerException, $"{c.GetType().Name}.{name} on {c.name}");
                 return null;
             }
         }
+
+        // An exception in the game's code is logged, and the frame goes on, as in Unity.
+        internal static void Report(Exception e, string where) => Console.WriteLine($"{e.GetType().Name}: {e.Message} ({where})\n{e.StackTrace}");
 
         internal static void Destroy(Object target, float delay)
         {
@@ -822,7 +825,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                Console.WriteLine($"{e.GetType().Name}: {e.Message} (coroutine on {c.owner.name})\n{e.StackTrace}");
+                Report(e, $"coroutine on {c.owner.name}");
                 more = false;
             }
             if (!more)

@@ -91,6 +91,7 @@ namespace UnityEngine
                     Input.mousePosition = PointOf(target);
                     if (words[0] == "click")
                     {
+                        yield return false;
                         Input.Press(KeyCode.Mouse0);
                         yield return false;
                         Input.Release(KeyCode.Mouse0);

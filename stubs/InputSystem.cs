@@ -121,7 +121,14 @@ namespace UnityEngine.InputSystem
         {
             if (bindings.Exists(binding => binding.WentDown()))
             {
-                performed?.Invoke(new CallbackContext());
+                try
+                {
+                    performed?.Invoke(new CallbackContext());
+                }
+                catch (Exception e)
+                {
+                    Engine.Report(e, "performed of " + name);
+                }
             }
         }
     }

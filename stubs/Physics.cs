@@ -77,7 +77,7 @@ namespace UnityEngine
             Slab(o.z, d.z, e.z, ref near, ref far);
             distance = near;
             normal = Vector3.zero;
-            if (near > far || near < 0)
+            if (near > far || near < 0 || float.IsInfinity(near))
                 return false;
             Vector3 p = o + d * near;
             float x = Math.Abs(p.x / e.x), y = Math.Abs(p.y / e.y), z = Math.Abs(p.z / e.z);
