@@ -48,7 +48,7 @@ namespace UnityEngine
 
         public override string ToString() => name;
 
-        public static void Destroy(Object obj, float t = 0f) => Engine.Destroy(obj, t);
+        public static void Destroy(Object obj) => Engine.Destroy(obj);
 
         public static Object Instantiate(Object original) => Engine.Instantiate(original, null, null);
 
@@ -77,8 +77,6 @@ namespace UnityEngine
 
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -89,8 +87,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-
-        public GameObject gameObject => this;
 
         public bool activeSelf => active;
 
@@ -182,10 +178,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
@@ -230,12 +222,6 @@ namespace UnityEngine
             if (routine != null)
                 routine.done = true;
         }
-
-        public void StopAllCoroutines()
-        {
-            foreach (var c in Engine.coroutines.Where(c => c.owner == this))
-                c.done = true;
-        }
     }
 
     public class Transform : Component, IEnumerable
@@ -260,17 +246,9 @@ namespace UnityEngine
                 child.parentTransform = this;
         }
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value);
-        }
+        public Transform parent => parentTransform;
 
         public Transform root => parentTransform == null ? this : parentTransform.root;
-
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
 
         public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
 
@@ -358,11 +336,7 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
@@ -371,7 +345,7 @@ namespace UnityEngine
         internal float resumeAt;
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
 
@@ -441,11 +415,11 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, Delete,
+        None, Return, Escape, Space,
         Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         UpArrow, DownArrow, RightArrow, LeftArrow,
-        LeftShift, RightShift, LeftControl, RightControl, LeftAlt, RightAlt,
+        LeftControl,
         Mouse0, Mouse1, Mouse2
     }
 
@@ -498,23 +472,12 @@ namespace UnityEngine
 
     public sealed class HeaderAttribute : PropertyAttribute
     {
-        public readonly string header;
-
-        public HeaderAttribute(string header)
-        {
-            this.header = header;
-        }
+        public HeaderAttribute(string header) { }
     }
 
     public sealed class RangeAttribute : PropertyAttribute
     {
-        public readonly float min, max;
-
-        public RangeAttribute(float min, float max)
-        {
-            this.min = min;
-            this.max = max;
-        }
+        public RangeAttribute(float min, float max) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
@@ -554,7 +517,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         private static readonly Dictionary<string, Func<GameObject>> prefabs = new Dictionary<string, Func<GameObject>>();
         private static readonly Dictionary<string, GameObject> assets = new Dictionary<string, GameObject>();
-        private static readonly List<(Object target, float at)> destroys = new List<(Object, float)>();
+        private static readonly List<Object> destroys = new List<Object>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         private static string sceneToLoad;
@@ -743,10 +706,10 @@ namespace UnityEngine
         // An exception in the game's code is logged, and the frame goes on, as in Unity.
         internal static void Report(Exception e, string where) => Console.WriteLine($"{e.GetType().Name}: {e.Message} ({where})\n{e.StackTrace}");
 
-        internal static void Destroy(Object target, float delay)
+        internal static void Destroy(Object target)
         {
             if (target != null)
-                destroys.Add((target, Time.time + delay));
+                destroys.Add(target);
         }
 
         private static void DestroyNow(Object target)
@@ -897,10 +860,10 @@ namespace UnityEngine
             Broadcast("Update");
             RunCoroutines();
             Broadcast("LateUpdate");
-            foreach (var d in destroys.Where(d => d.at <= Time.time + 0.0001f).ToList())
+            foreach (var target in destroys.ToList())
             {
-                destroys.Remove(d);
-                DestroyNow(d.target);
+                destroys.Remove(target);
+                DestroyNow(target);
             }
             objects.RemoveAll(g => g.destroyed);
             if (sceneToLoad != null)

@@ -9,7 +9,7 @@ namespace UnityEngine.AI
         private Vector3 target;
 
         public float speed { get; set; } = 3.5f;
-        public float stoppingDistance { get; set; }
+        public float stoppingDistance { get; }
         public bool isStopped { get; set; }
         public bool hasPath { get; private set; }
 

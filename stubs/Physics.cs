@@ -1,5 +1,5 @@
 // Stand-in for Unity's physics (UnityEngine): Physics queries over the active, enabled colliders,
-// RaycastHit, BoxCollider (turned with its transform) and SphereCollider, Rigidbody, ForceMode and LayerMask.
+// RaycastHit, BoxCollider (turned with its transform), Rigidbody, ForceMode and LayerMask.
 using System;
 using System.Collections.Generic;
 
@@ -9,7 +9,7 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) =>
             Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
 
         // The nearest hit.
@@ -22,7 +22,7 @@ namespace UnityEngine
             return hitInfo.collider != null;
         }
 
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask = DefaultRaycastLayers) =>
             Cast(new Ray(origin, direction), maxDistance, layerMask).ToArray();
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>
@@ -106,35 +106,6 @@ namespace UnityEngine
             Vector3 closest = new Vector3(Math.Clamp(p.x, -e.x, e.x), Math.Clamp(p.y, -e.y, e.y), Math.Clamp(p.z, -e.z, e.z));
             return Vector3.Distance(transform.TransformPoint(closest + center), position) <= radius;
         }
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-
-        private float worldRadius
-        {
-            get
-            {
-                Vector3 s = transform.lossyScale;
-                return radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-            }
-        }
-
-        internal override bool Intersect(Ray ray, out float distance, out Vector3 normal)
-        {
-            Vector3 c = transform.TransformPoint(center);
-            Vector3 l = ray.origin - c;
-            float b = Vector3.Dot(l, ray.direction), r = worldRadius;
-            float disc = b * b - (Vector3.Dot(l, l) - r * r);
-            distance = disc < 0 ? -1 : -b - MathF.Sqrt(disc);
-            normal = (ray.origin + ray.direction * distance - c).normalized;
-            return distance >= 0;
-        }
-
-        internal override bool Overlaps(Vector3 position, float radius) =>
-            Vector3.Distance(transform.TransformPoint(center), position) <= worldRadius + radius;
     }
 
     // A body that moves by its velocity each physics step while it is not kinematic. No gravity, no collisions.

@@ -30,7 +30,7 @@ namespace TMPro
         private int m_Value;
         private string shownText = "";
 
-        public List<OptionData> options { get; set; } = new List<OptionData>();
+        public List<OptionData> options { get; } = new List<OptionData>();
 
         public DropdownEvent onValueChanged { get; } = new DropdownEvent();
 

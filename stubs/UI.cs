@@ -18,7 +18,7 @@ namespace UnityEngine.UI
     {
         public virtual Color color { get; set; } = Color.white;
 
-        public bool raycastTarget { get; set; } = true;
+        public bool raycastTarget { get; } = true;
 
         public RectTransform rectTransform => (RectTransform)transform;
 
