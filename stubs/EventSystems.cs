@@ -67,7 +67,7 @@ namespace UnityEngine.EventSystems
                 pressed[i] = null;
                 if (target == null || target != ClickTarget())
                     continue;
-                var eventData = new PointerEventData(this) { position = Input.mousePosition, pointerId = -1 - i, button = (PointerEventData.InputButton)i };
+                var eventData = new PointerEventData(this) { position = Input.mousePosition, button = (PointerEventData.InputButton)i };
                 foreach (IPointerClickHandler handler in target.GetComponents<IPointerClickHandler>())
                 {
                     if (!(handler is Behaviour behaviour) || behaviour.isActiveAndEnabled)
@@ -91,7 +91,7 @@ namespace UnityEngine.EventSystems
             return null;
         }
 
-        // The active raycast targets under a Canvas whose rect holds the position, topmost first: the higher sortingOrder
+        // The active graphics under a Canvas whose rect holds the position, topmost first: the higher sortingOrder
         // of their canvas first, then the one drawn later, that is later in the hierarchy.
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
@@ -100,7 +100,7 @@ namespace UnityEngine.EventSystems
             foreach (Graphic graphic in FindObjectsOfType<Graphic>())
             {
                 Canvas canvas = graphic.GetComponentInParent<Canvas>();
-                if (canvas == null || !graphic.raycastTarget || !graphic.isActiveAndEnabled)
+                if (canvas == null || !graphic.isActiveAndEnabled)
                     continue;
                 RectTransform rect = graphic.rectTransform;
                 if (new Rect((Vector2)rect.position - rect.sizeDelta / 2, rect.sizeDelta).Contains(eventData.position))

@@ -18,8 +18,6 @@ namespace UnityEngine.UI
     {
         public virtual Color color { get; set; } = Color.white;
 
-        public bool raycastTarget { get; } = true;
-
         public RectTransform rectTransform => (RectTransform)transform;
 
         // The `screen` command's wording of a colour.
