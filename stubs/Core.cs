@@ -368,7 +368,8 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime => 1f / 60f;
-        public static float unscaledDeltaTime => deltaTime;
+        // The real time that the last frame took, measured in the frame loop; the other times keep the fixed step.
+        public static float unscaledDeltaTime { get; internal set; } = deltaTime;
         public static float fixedDeltaTime => deltaTime;
         public static float time { get; internal set; }
     }
@@ -523,6 +524,7 @@ namespace UnityEngine
         private static string sceneToLoad;
         internal static bool quitRequested;
         internal static int frame;
+        private static readonly System.Diagnostics.Stopwatch frameClock = System.Diagnostics.Stopwatch.StartNew();
 
         internal static event Action beforeUpdate;
 
@@ -854,6 +856,8 @@ namespace UnityEngine
         {
             frame++;
             Time.time += Time.deltaTime;
+            Time.unscaledDeltaTime = (float)frameClock.Elapsed.TotalSeconds;
+            frameClock.Restart();
             beforeUpdate?.Invoke();
             StartPending();
             Broadcast("FixedUpdate");

@@ -58,6 +58,22 @@ public class WorldTests
         Show(59, 200, 54, "FPS: <color=#FFFF00>59</color> | Ping: <color=#FFFF00>200</color>ms | Server FPS: <color=#FFFF00>54</color>/60");
         Show(60, 201, 55, "FPS: <color=#00FF00>60</color> | Ping: <color=#FF0000>201</color>ms | Server FPS: <color=#00FF00>55</color>/60");
 
+        // FPS and server FPS are measured: frames paced at 60 a second read near 60, frames run flat out read far more.
+        int Measured(int pause)
+        {
+            for (int i = 0; i < 75; i++)
+            {
+                System.Threading.Thread.Sleep(pause);
+                Engine.Frame();
+            }
+            Assert.Equal(Player.instance.fps, GameMultiplayerManager.instance.serverFps.Value, 0.5 * Player.instance.fps);
+            return (int)Player.instance.fps;
+        }
+        int paced = Measured(16), fast = Measured(0);
+        Assert.InRange(paced, 30, 65);
+        Assert.True(fast > 3 * paced, $"{fast} against {paced}");
+        Assert.Contains($">{fast}<", Text("FPS Text"));
+
         // An RPC that comes back 150 ms after it was sent.
         typeof(Player).GetMethod("SendRPCCheckClientRpc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Player.instance, new object[] { DateTime.Now.AddMilliseconds(-150), default(Unity.Netcode.ClientRpcParams) });
         Game.Wait(1 / 60f);
