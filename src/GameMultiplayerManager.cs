@@ -102,12 +102,11 @@ public class GameMultiplayerManager : NetworkBehaviour
     {
         if (string.Equals(hwid, SystemInfo.deviceUniqueIdentifier))
         {
-            Player.instance.SetPlayerDataServerRpc(name, SystemInfo.deviceUniqueIdentifier);
-            StartCoroutine(InitPlayer(clientid));
+            StartCoroutine(InitPlayer(clientid, name));
         }
     }
 
-    private IEnumerator InitPlayer(ulong clientid)
+    private IEnumerator InitPlayer(ulong clientid, string name)
     {
         yield return new WaitUntil(() =>
         {
@@ -121,6 +120,8 @@ public class GameMultiplayerManager : NetworkBehaviour
         {
             return Player.instance != null;
         });
+        // The player object that this connection spawned starts after this RPC has arrived.
+        Player.instance.SetPlayerDataServerRpc(name, SystemInfo.deviceUniqueIdentifier);
         yield return new WaitUntil(() =>
         {
             return (string)Player.instance.playerName.Value != "";

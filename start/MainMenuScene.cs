@@ -47,7 +47,7 @@ public static class MainMenuScene
 
         new GameObject("EventSystem").AddComponent<EventSystem>();
 
-        var canvas = new GameObject("Main Menu", typeof(RectTransform));
+        var canvas = new GameObject("Main Menu", typeof(RectTransform), typeof(NetworkObject));
         canvas.AddComponent<Canvas>().sortingOrder = -1;
         var mainMenu = canvas.AddComponent<UI_MainMenu>();
 

@@ -73,6 +73,9 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool isAsset, isPrefabInstance, keepOnLoad;
         internal string prefabPath;
+        // The scene that built it, and its place in that build, by which Netcode's peers match their scene objects.
+        internal string scene;
+        internal int sceneOrder;
         private bool active = true;
 
         public int layer;
@@ -403,7 +406,8 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static string deviceUniqueIdentifier { get; } = Convert.ToHexString(
+        // DEVICE_ID stands for another device, for a second player on the same machine.
+        public static string deviceUniqueIdentifier { get; } = Environment.GetEnvironmentVariable("DEVICE_ID") ?? Convert.ToHexString(
             SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName))).ToLowerInvariant();
     }
 
@@ -510,6 +514,7 @@ namespace UnityEngine
         private sealed class Build
         {
             public bool asset;
+            public string scene;
             public readonly List<GameObject> created = new List<GameObject>();
         }
 
@@ -562,6 +567,8 @@ namespace UnityEngine
             {
                 builds.Peek().created.Add(go);
                 go.isAsset = builds.Peek().asset;
+                go.scene = builds.Peek().scene;
+                go.sceneOrder = builds.Peek().created.Count;
             }
             if (!go.isAsset)
                 objects.Add(go);
@@ -574,9 +581,9 @@ namespace UnityEngine
                 Wake(component);
         }
 
-        private static GameObject Building(bool asset, Func<GameObject> build)
+        private static GameObject Building(bool asset, Func<GameObject> build, string scene = null)
         {
-            var context = new Build { asset = asset };
+            var context = new Build { asset = asset, scene = scene };
             builds.Push(context);
             GameObject root;
             try
@@ -614,6 +621,7 @@ namespace UnityEngine
             {
                 var root = prefabs[source.prefabPath]();
                 root.name = source.name + "(Clone)";
+                root.prefabPath = source.prefabPath;
                 foreach (var t in root.GetComponentsInChildren<Transform>(true))
                     t.gameObject.isPrefabInstance = true;
                 if (position.HasValue)
@@ -768,7 +776,7 @@ namespace UnityEngine
             {
                 build();
                 return null;
-            });
+            }, name);
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)

@@ -45,7 +45,7 @@ namespace UnityEngine
                 }
                 Frame();
                 next += 1.0 / 60;
-                if (fast)
+                if (fast && !Unity.Netcode.Transport.Remote)
                     next = clock.Elapsed.TotalSeconds;
                 else if (next > clock.Elapsed.TotalSeconds)
                     Thread.Sleep(TimeSpan.FromSeconds(next - clock.Elapsed.TotalSeconds));
