@@ -88,7 +88,8 @@ public static class ResourcePrefabs
 
     static GameObject Peacekeeper()
     {
-        var peacekeeper = NewUnit<AlliesPeacekeeper>("Allies Peacekeeper", new Vector3(1, 1.6f, 1), 10, "Ghosts/Allies Peacekeeper Ghost");
+        // The box holds the point 2 above the feet that AttackTick casts from, so a ray from inside it skips the shooter.
+        var peacekeeper = NewUnit<AlliesPeacekeeper>("Allies Peacekeeper", new Vector3(1, 2.5f, 1), 10, "Ghosts/Allies Peacekeeper Ghost");
         // The model's pivot is at its feet, just above the ground, where SlopeRotation feels for the slope.
         var model = peacekeeper.GetComponentInChildren<SkinnedMeshRenderer>();
         model.transform.localPosition = new Vector3(0, 0.5f, 0);

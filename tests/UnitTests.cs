@@ -120,6 +120,20 @@ public class UnitTests
         Assert.Equal("Shield Icon", Game.Find<Image>("Ability Image").sprite.name);
     }
 
+    [Fact]
+    public void APeacekeeperFiringAtAUnitNextToItDoesNotHurtItself()
+    {
+        Game.Play("click \"Local Game Button\"\nwait 3");
+        Rpcs.SpawnUnit("Allies Peacekeeper", Player.instance.playerHwid.Value, new Vector3(-560, 0, -360), Quaternion.identity, 100, 0);
+        Rpcs.SpawnUnit("Allies Peacekeeper", Player.instance.playerHwid.Value, new Vector3(-558, 0, -360), Quaternion.identity, 100, 0);
+        Game.Wait(0.1f);
+        var (shooter, target) = (Units[0], Units[1]);
+        shooter.ToggleFriendFire();
+        Game.Wait(1.5f);
+        Assert.True(target.health.Value < 100);
+        Assert.Equal(100, shooter.health.Value);
+    }
+
     // Rules the jobs rest on.
 
     [Fact]
