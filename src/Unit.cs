@@ -310,6 +310,7 @@ public class Unit : NetworkBehaviour
             instance.selectedUnits.Add(this);
             isUnitSelected = true;
             UI_PlayerHUD.instance.InitSelectedUI(this, null, showAbility);
+            SetOutline(1);
 
             if (healthUIObject != null)
             { healthUIObject.SetActive(true); }
@@ -324,6 +325,7 @@ public class Unit : NetworkBehaviour
             instance.selectedUnits.Remove(this);
             isUnitSelected = false;
             UI_PlayerHUD.instance.DeInitSelectedUI(true);
+            SetOutline(0);
 
             if (healthUIObject != null)
             { healthUIObject.SetActive(false); }

@@ -12,8 +12,8 @@ using System.Text;
 
 namespace UnityEngine
 {
-    // The `screen` command shows each renderer on an active object: its object's name, world position, and
-    // screen position as Camera.main sees it.
+    // The `screen` command shows each renderer on an active object: its object's name, world position,
+    // screen position as Camera.main sees it, and its outline's state and colour once they are set.
     public class Renderer : Component, IScreenItem
     {
         private Material[] shared = new Material[0];
@@ -43,7 +43,8 @@ namespace UnityEngine
             var camera = Camera.main;
             var point = camera == null ? Vector3.zero : camera.WorldToScreenPoint(transform.position);
             string screen = point.z > 0 ? string.Format(CultureInfo.InvariantCulture, "on screen ({0:F0}, {1:F0})", point.x, point.y) : "off screen";
-            return $"{GetType().Name} \"{name}\" at {transform.position} {screen}{(enabled ? "" : " (hidden)")}";
+            var outline = Array.Find(instances ?? shared, m => m.values.ContainsKey("_SetOutline"));
+            return $"{GetType().Name} \"{name}\" at {transform.position} {screen}{(enabled ? "" : " (hidden)")}{(outline == null ? "" : $" outline {outline.values["_SetOutline"]} {outline.values["_OutlineColor"]}")}";
         }
     }
 

@@ -37,6 +37,19 @@ public class UnitTests
     }
 
     [Fact]
+    public void TheDragBoxOutlinesTheSelectedInThePlayersColourUntilEscape()
+    {
+        // The three spread out and are deselected, then a box takes the front one alone.
+        Game.Play(Train + Select + "mouse 1100 300\npress Mouse1\nwait 5\npress Escape\nmouse 1050 230\nwait 0.1\ndown Mouse0\nmouse 1140 290\nwait 0.1\nup Mouse0\nwait 0.1");
+        var selected = Selection.selectedUnits.Single();
+        Assert.Equal(new object[] { 1f, (Color)Pointers.blue }, new[] { "_SetOutline", "_OutlineColor" }.Select(k => Outline(selected)[k]));
+        Assert.All(Units.Where(u => u != selected), u => Assert.Equal(0f, Outline(u)["_SetOutline"]));
+        // What Escape calls.
+        Selection.DeselectEverything(default);
+        Assert.Equal(0f, Outline(selected)["_SetOutline"]);
+    }
+
+    [Fact]
     public void RightClickMovesTheSelectionIntoARectangle()
     {
         Game.Play(Train + Select + "mouse 1100 300\npress Mouse1\nwait 5");
@@ -218,6 +231,8 @@ public class UnitTests
         Game.Wait(0.1f);
         return Units.Last();
     }
+
+    static Dictionary<string, object> Outline(Unit unit) => unit.GetComponentInChildren<SkinnedMeshRenderer>().materials[1].values;
 
     static string Animation(Unit unit) =>
         (string)typeof(Animator).GetField("state", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(unit.animator);
