@@ -128,7 +128,7 @@ public class PlayerSlot : NetworkBehaviour
             //host
             if (clientid == gameLobby.hostid.Value && (clientid != playerid.Value))
             {
-                switch (playerSlotIndex)
+                switch (slotTaken.Value ? playerSlotIndex : playerSlotIndex + 1)
                 {
                     case 1:
                         //open
@@ -164,10 +164,10 @@ public class PlayerSlot : NetworkBehaviour
 
         if (NetworkManager.IsClient || NetworkManager.IsHost)
         {
-            playerSlot.value = playerSlotIndex;
-            playerFaction.value = playerFactionIndex;
-            playerColor.value = playerColorIndex;
-            playerTeam.value = playerTeamIndex;
+            playerSlot.SetValueWithoutNotify(playerSlotIndex);
+            playerFaction.SetValueWithoutNotify(playerFactionIndex);
+            playerColor.SetValueWithoutNotify(playerColorIndex);
+            playerTeam.SetValueWithoutNotify(playerTeamIndex);
 
             playerSlot.RefreshShownValue();
             playerFaction.RefreshShownValue();
@@ -190,8 +190,8 @@ public class PlayerSlot : NetworkBehaviour
 
             gameLobby.ReturnToLobbyClientRpc(clientRpcParams);
 
-            slotClosed.Value = state;
             ClearSlotServerRpc();
+            slotClosed.Value = state;
         }
     }
 

@@ -48,6 +48,13 @@ namespace TMPro
             }
         }
 
+        public void SetValueWithoutNotify(int input)
+        {
+            if (options.Count > 0)
+                m_Value = System.Math.Clamp(input, 0, options.Count - 1);
+            RefreshShownValue();
+        }
+
         public void RefreshShownValue()
         {
             shownText = m_Value < options.Count ? options[m_Value].text : "";
