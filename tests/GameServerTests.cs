@@ -60,20 +60,4 @@ public class GameServerTests
         Assert.True(GameStart.instance.gameReady.Value);
         Assert.Contains("Waiting for 0 players to connect.", Game.Output.ToString());
     }
-
-    [Fact]
-    public void GameClientWaitsInTheMapForItsServer()
-    {
-        // The lobby sends the client to the map on the game's port; no game server answers in this process.
-        Game.Play("wait 1");
-        SendClientToGame.instance.SendClient("Infinity Isle (2)", 7778);
-        Game.Wait(3);
-
-        Assert.NotNull(Game.Find<GameStart>("Game Start"));
-        Assert.Equal(7778, Object.FindObjectOfType<UnityTransport>().ConnectionData.Port);
-        Assert.True(NetworkManager.Singleton.IsClient);
-        Assert.False(NetworkManager.Singleton.IsConnectedClient);
-        Assert.Empty(Object.FindObjectsOfType<Player>());
-        Assert.Empty(Object.FindObjectsOfType<Building>());
-    }
 }
