@@ -102,11 +102,12 @@ public class GameMultiplayerManager : NetworkBehaviour
     {
         if (string.Equals(hwid, SystemInfo.deviceUniqueIdentifier))
         {
-            StartCoroutine(InitPlayer(clientid, name));
+            Player.instance.SetPlayerDataServerRpc(name, SystemInfo.deviceUniqueIdentifier);
+            StartCoroutine(InitPlayer(clientid));
         }
     }
 
-    private IEnumerator InitPlayer(ulong clientid, string name)
+    private IEnumerator InitPlayer(ulong clientid)
     {
         yield return new WaitUntil(() =>
         {
@@ -120,8 +121,6 @@ public class GameMultiplayerManager : NetworkBehaviour
         {
             return Player.instance != null;
         });
-        // The player object that this connection spawned starts after this RPC has arrived.
-        Player.instance.SetPlayerDataServerRpc(name, SystemInfo.deviceUniqueIdentifier);
         yield return new WaitUntil(() =>
         {
             return (string)Player.instance.playerName.Value != "";
