@@ -1,6 +1,4 @@
 using System.IO;
-using System.Linq;
-using TMPro;
 using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;
 using UnityEngine;

@@ -3,7 +3,6 @@ using TMPro;
 using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 // Jobs 1, 2 and 7: boot, the connection to a master server that does not answer, and exit. Jobs 3-5 are online (OnlineTests).

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -9,8 +10,19 @@ using Xunit;
 // Jobs 3-5 and 9-17 as players run them on one machine: the master server (-server) and each client are processes
 // of the built start, each in a folder of its own, each client with its own DEVICE_ID, and the master launches the
 // game server (-game) itself. Each test's master listens on a port of its own.
-public class OnlineTests
+public class OnlineTests : IDisposable
 {
+    private readonly List<Peer> peers = new List<Peer>();
+
+    public void Dispose() => peers.ForEach(peer => peer.Dispose());
+
+    Peer Start(ushort port, string deviceId = null, params string[] args)
+    {
+        var peer = new Peer(port, deviceId, args);
+        peers.Add(peer);
+        return peer;
+    }
+
     // The master server's players.db, with these players in it.
     static SQLDataService Players(Peer master, params (string hwid, string name)[] players)
     {
@@ -22,12 +34,24 @@ public class OnlineTests
         return db;
     }
 
-    // A client that has passed the Disclaimer Button and has connected.
-    static Peer Client(ushort port, string deviceId)
+    // A client that has passed the Disclaimer Button.
+    Peer Client(ushort port, string deviceId)
     {
-        var client = new Peer(port, deviceId);
+        var client = Start(port, deviceId);
         client.Send("click \"Disclaimer Button\"");
         return client;
+    }
+
+    // A master server with Ann and Bob registered, and both of them in its lobby.
+    (Peer master, Peer ann, Peer bob) AnnAndBob(ushort port)
+    {
+        var master = Start(port, null, "-server");
+        Players(master, ("ann-device", "Ann"), ("bob-device", "Bob"));
+        var ann = Client(port, "ann-device");
+        var bob = Client(port, "bob-device");
+        ann.Until(Lobby);
+        bob.Until(Lobby);
+        return (master, ann, bob);
     }
 
     const string Lobby = "Button \"Create Game Button\" interactable";
@@ -35,11 +59,11 @@ public class OnlineTests
     [Fact]
     public void Job3_ThePlayerCheckOpensRegisterOrTheLobbyOrDisconnectsTheBanned()
     {
-        using var master = new Peer(7811, null, "-server");
+        var master = Start(7811, null, "-server");
         Players(master, ("ann-device", "Ann"), ("eve-device", "Eve")).SetIsBanned("eve-device", "true");
-        using var ann = Client(7811, "ann-device");
-        using var eve = Client(7811, "eve-device");
-        using var neo = Client(7811, "neo-device");
+        var ann = Client(7811, "ann-device");
+        var eve = Client(7811, "eve-device");
+        var neo = Client(7811, "neo-device");
 
         Assert.DoesNotContain("Player Name", ann.Until(Lobby));
         Assert.DoesNotContain("Create Game Button", neo.Until("InputField \"Player Name\""));
@@ -54,9 +78,9 @@ public class OnlineTests
     [Fact]
     public void Job4_5_TheNameIsCheckedWhileTypedAndRegisterAddsThePlayer()
     {
-        using var master = new Peer(7812, null, "-server");
+        var master = Start(7812, null, "-server");
         var db = Players(master, ("bob-device", "Bob"));
-        using var ann = Client(7812, "ann-device");
+        var ann = Client(7812, "ann-device");
         ann.Until("InputField \"Player Name\"");
 
         ann.Send("type \"Player Name\" Bob");
@@ -75,12 +99,7 @@ public class OnlineTests
     [Fact]
     public void Job9_14_TheGameIsListedJoinedSetUpAndRemovedWhenItsHostLeaves()
     {
-        using var master = new Peer(7813, null, "-server");
-        Players(master, ("ann-device", "Ann"), ("bob-device", "Bob"));
-        using var ann = Client(7813, "ann-device");
-        using var bob = Client(7813, "bob-device");
-        ann.Until(Lobby);
-        bob.Until(Lobby);
+        var (master, ann, bob) = AnnAndBob(7813);
 
         // Ann creates the game and takes slot 1 as its host; Start is hers alone.
         ann.Send("click \"Create Game Button\"");
@@ -110,11 +129,7 @@ public class OnlineTests
     [Fact]
     public void Job12_AClosedSlotIsSkippedAndHoldsUntilTheHostOpensIt()
     {
-        using var master = new Peer(7814, null, "-server");
-        Players(master, ("ann-device", "Ann"), ("bob-device", "Bob"));
-        using var ann = Client(7814, "ann-device");
-        using var bob = Client(7814, "bob-device");
-        ann.Until(Lobby);
+        var (master, ann, bob) = AnnAndBob(7814);
         ann.Send("click \"Create Game Button\"");
         ann.Until("Dropdown \"Player 2 Slot\" \"Open\" interactable");
 
@@ -142,11 +157,7 @@ public class OnlineTests
     [Fact]
     public void Job15_16_17_AStartedGameRunsOnAGameServerThatBothPlayersJoin()
     {
-        using var master = new Peer(7815, null, "-server");
-        Players(master, ("ann-device", "Ann"), ("bob-device", "Bob"));
-        using var ann = Client(7815, "ann-device");
-        using var bob = Client(7815, "bob-device");
-        ann.Until(Lobby);
+        var (master, ann, bob) = AnnAndBob(7815);
         ann.Send("click \"Create Game Button\"");
         bob.Until("Button \"Game Button(Clone)\" interactable");
         bob.Send("click \"Game Button(Clone)\"");
