@@ -124,7 +124,7 @@ public class GameLobby : NetworkBehaviour
       startGameButton.interactable = true;
     }
 
-    AddPlayerServerRpc(isHost, playerid, Player.instance.playerName.Value, Player.instance.playerHwid.Value);    
+    AddPlayerServerRpc(isHost, Player.instance.playerName.Value, Player.instance.playerHwid.Value);    
 
 
     if (!isHost)
@@ -140,7 +140,7 @@ public class GameLobby : NetworkBehaviour
     if (!player1.slotTaken.Value && !isHost)
     {
       Rpcs.SendLog("Host was not avaliable or missing, sent back to lobby.");
-      LeaveGameServerRpc(playerid);
+      LeaveGameServerRpc();
     }
 
     gameNameHeader.text = gameName.Value;
@@ -157,8 +157,9 @@ public class GameLobby : NetworkBehaviour
   }
 
   [ServerRpc(RequireOwnership = false)]
-  private void StartGameServerRpc()
+  private void StartGameServerRpc(ServerRpcParams serverRpcParams = default)
   {
+    if (serverRpcParams.Receive.SenderClientId != hostid.Value) return;
     StartCoroutine(StartGameTick());
   }
 
@@ -231,8 +232,9 @@ public class GameLobby : NetworkBehaviour
   }
 
   [ServerRpc(RequireOwnership = false)]
-  private void AddPlayerServerRpc(bool isHost, ulong playerid, string playerName, string playerHwid)
+  private void AddPlayerServerRpc(bool isHost, string playerName, string playerHwid, ServerRpcParams serverRpcParams = default)
   {
+    ulong playerid = serverRpcParams.Receive.SenderClientId;
     Debug.Log($"{playerName} joined game: {gameName.Value} (Game ID: {gameid.Value.ToString()})");
 
     if (!player1.slotTaken.Value && !player1.slotClosed.Value) //if slot is not taken, take it.
@@ -276,15 +278,14 @@ public class GameLobby : NetworkBehaviour
 
  public void LeaveGame()
  {
-    ulong playerid = NetworkManager.Singleton.LocalClientId;
-
-    LeaveGameServerRpc(playerid);
+    LeaveGameServerRpc();
  }
  
 
   [ServerRpc(RequireOwnership = false)]
-  private void LeaveGameServerRpc(ulong clientid)
+  private void LeaveGameServerRpc(ServerRpcParams serverRpcParams = default)
   {
+    ulong clientid = serverRpcParams.Receive.SenderClientId;
 
     ulong[] clients = {};
     ClientRpcParams clientRpcParams = new ClientRpcParams
@@ -303,7 +304,7 @@ public class GameLobby : NetworkBehaviour
       };
       clientRpcParams.Send.TargetClientIds = clients;
 
-      player1.ClearSlotServerRpc();
+      foreach (PlayerSlot slot in slots) slot.ClearSlotServerRpc();
 
       ReturnToLobbyClientRpc(clientRpcParams);
       StartCoroutine(CheckLobbySlots());

@@ -47,6 +47,14 @@ public class GameMultiplayerManager : NetworkBehaviour
         NetworkManager.Singleton.OnServerStarted += OnServerStarted;
     }
 
+    private void OnDestroy()
+    {
+        if (NetworkManager.Singleton == null) return;
+        NetworkManager.Singleton.OnClientConnectedCallback -= OnPlayerConnected;
+        NetworkManager.Singleton.OnClientDisconnectCallback -= OnPlayerDisconnected;
+        NetworkManager.Singleton.OnServerStarted -= OnServerStarted;
+    }
+
     private void OnServerStarted()
     {
 

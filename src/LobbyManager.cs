@@ -93,6 +93,7 @@ public class LobbyManager : NetworkBehaviour
     [ClientRpc]
     void ClientRefreshClientRpc(int gameid, ClientRpcParams clientRpcParams = default)
     {
+        if (!games.ContainsKey(gameid)) return;
         Destroy(games[gameid].gameObject);
         games.Remove(gameid);
     }
@@ -209,6 +210,7 @@ public class LobbyManager : NetworkBehaviour
     [ClientRpc]
     void RemoveGameClientRpc(int gameid)
     {
+        if (!games.ContainsKey(gameid)) return;
         Destroy(games[gameid].gameObject);
         games.Remove(gameid);
     }

@@ -14,6 +14,13 @@ public class LobbyMultiplayerManager : NetworkBehaviour {
         NetworkManager.Singleton.OnServerStarted += OnServerStarted;
     }
 
+    private void OnDestroy() {
+        if (NetworkManager.Singleton == null) return;
+        NetworkManager.Singleton.OnClientConnectedCallback -= OnPlayerConnected;
+        NetworkManager.Singleton.OnClientDisconnectCallback -= OnPlayerDisconnected;
+        NetworkManager.Singleton.OnServerStarted -= OnServerStarted;
+    }
+
     private void OnServerStarted() { }
 
     private void ApproveConnection(NetworkManager.ConnectionApprovalRequest request,

@@ -63,24 +63,24 @@ public class Player : NetworkBehaviour {
     
     private IEnumerator RPCPing() {
         while(true) {
-            SendRPCCheckServerRpc(NetworkManager.Singleton.LocalClientId);
+            SendRPCCheckServerRpc(NetworkManager.Singleton.LocalClientId, System.DateTime.Now);
             yield return new WaitForSeconds(1);
         }
     }
 
-    [ServerRpc(RequireOwnership = false)]
+    [ServerRpc]
     public void SetPlayerDataServerRpc(string playerName, string hwid) {
         this.playerName.Value = playerName;
         playerHwid.Value = hwid;
     }
 
-    [ServerRpc(RequireOwnership = false)]
+    [ServerRpc]
     public void SetPlayerColorServerRpc(Color32 color) {
         playerColor.Value = color;
     }
 
     [ServerRpc(RequireOwnership = false)]
-    private void SendRPCCheckServerRpc(ulong clientid) {
+    private void SendRPCCheckServerRpc(ulong clientid, System.DateTime time) {
         var clientRpcParams = new ClientRpcParams {
             Send = new ClientRpcSendParams {
                 TargetClientIds = new[] {
@@ -88,7 +88,7 @@ public class Player : NetworkBehaviour {
                 }
             }
         };
-        SendRPCCheckClientRpc(System.DateTime.Now, clientRpcParams);
+        SendRPCCheckClientRpc(time, clientRpcParams);
     }
     
     [ClientRpc]

@@ -55,6 +55,7 @@ public class PlayerSlot : NetworkBehaviour
                 playerSlot.options.Add(new TMP_Dropdown.OptionData() { text = "Open" });
                 playerSlot.options.Add(new TMP_Dropdown.OptionData() { text = "Closed" });
                 playerSlot.RefreshShownValue();
+                StartCoroutine(SetSlotDataTick());
             }
             if (slotTaken == false)
             {
@@ -63,14 +64,13 @@ public class PlayerSlot : NetworkBehaviour
                 playerSlot.options.Add(new TMP_Dropdown.OptionData() { text = "Closed" });
                 playerSlot.RefreshShownValue();
             }
-            StartCoroutine(SetSlotDataTick());
             return;
         }
     }
 
     private System.Collections.IEnumerator SetSlotDataTick()
     {
-        yield return new WaitUntil(() => playerid.Value != 0);
+        yield return new WaitUntil(() => slotTaken.Value);
 
         if (NetworkManager.Singleton.LocalClientId == playerid.Value)
         {
@@ -115,12 +115,13 @@ public class PlayerSlot : NetworkBehaviour
 
     public void SlotIndexChanged()
     {
-        SlotIndexChangedServerRpc(NetworkManager.Singleton.LocalClientId, playerSlot.value, playerFaction.value, playerColor.value, playerTeam.value);
+        SlotIndexChangedServerRpc(playerSlot.value, playerFaction.value, playerColor.value, playerTeam.value);
     }
 
     [ServerRpc(RequireOwnership = false)]
-    private void SlotIndexChangedServerRpc(ulong clientid, int playerSlotIndex, int playerFactionIndex, int playerColorIndex, int playerTeamIndex)
+    private void SlotIndexChangedServerRpc(int playerSlotIndex, int playerFactionIndex, int playerColorIndex, int playerTeamIndex, ServerRpcParams serverRpcParams = default)
     {
+        ulong clientid = serverRpcParams.Receive.SenderClientId;
         if (NetworkManager == null || !NetworkManager.IsListening) return;
 
         if (NetworkManager.IsServer || NetworkManager.IsHost)

@@ -62,10 +62,10 @@ public class UI_MainMenu : NetworkBehaviour
 			if (NetworkManager.Singleton.IsConnectedClient)
 			{
 				 connectionPanel.SetActive(false);
-				 CheckPlayerServerRpc(NetworkManager.Singleton.LocalClientId, SystemInfo.deviceUniqueIdentifier);
+				 CheckPlayerServerRpc(SystemInfo.deviceUniqueIdentifier);
 				 loop = false;
 			}
-			if (current <= 0)
+			else if (current <= 0)
 			{
 				connectionTimeoutT.text = "Connecting to Master Server... failed... retrying in 1.";
 				yield return new WaitForSeconds(1f);
@@ -104,7 +104,7 @@ public class UI_MainMenu : NetworkBehaviour
 
 	public void RegsiterPlayer()
 	{
-		RegisterPlayerServerRpc(NetworkManager.Singleton.LocalClientId, SystemInfo.deviceUniqueIdentifier, playerNameInput.text);
+		RegisterPlayerServerRpc(SystemInfo.deviceUniqueIdentifier, playerNameInput.text);
 	}
 
 	public void TextChanged()
@@ -113,8 +113,14 @@ public class UI_MainMenu : NetworkBehaviour
 	}
 
 	[ServerRpc(RequireOwnership = false)]
-	private void RegisterPlayerServerRpc(ulong clientid, string hwid, string name)
+	private void RegisterPlayerServerRpc(string hwid, string name, ServerRpcParams serverRpcParams = default)
 	{
+		ulong clientid = serverRpcParams.Receive.SenderClientId;
+		if (name == "" || dataService.GetPlayerName(name) != null || dataService.GetPlayer(hwid) != null)
+		{
+			TextChangedServerRpc(clientid, name);
+			return;
+		}
 		dataService.CreatePlayerData(hwid, name);
 		ClientRpcParams clientRpcParams = new ClientRpcParams
 		{
@@ -180,8 +186,9 @@ public class UI_MainMenu : NetworkBehaviour
 	}
 	
 	[ServerRpc(RequireOwnership = false)]
-	private void CheckPlayerServerRpc(ulong clientid, string hwid)
+	private void CheckPlayerServerRpc(string hwid, ServerRpcParams serverRpcParams = default)
 	{
+		ulong clientid = serverRpcParams.Receive.SenderClientId;
 		dataService = new SQLDataService("players.db", "gameQueue.db");
 		PlayerData data = dataService.GetPlayer(hwid);
 		ClientRpcParams clientRpcParams = new ClientRpcParams
@@ -200,6 +207,7 @@ public class UI_MainMenu : NetworkBehaviour
 			{
 				Debug.Log($"{data.name} ({data.hwid}) is banned and was disconnected.");
 				PlayerBannedClientRpc(clientRpcParams);
+				NetworkManager.Singleton.DisconnectClient(clientid);
 				return;
 			}
 			CheckPlayerClientRpc(1, data.name, clientRpcParams);

@@ -31,7 +31,7 @@ public static class Utilities
 
         for (int s = 0; s < amountOfNumbers; s++)
         {
-            int val = UnityEngine.Random.Range(0, 9);
+            int val = UnityEngine.Random.Range(0, 10);
             vs.Add(val);
         }
 
@@ -108,6 +108,7 @@ public static class Utilities
     {
         int port = 7777;
         IPEndPoint[] udpConnInfoArray = IPGlobalProperties.GetIPGlobalProperties().GetActiveUdpListeners();
+        Array.Sort(udpConnInfoArray, (a, b) => a.Port.CompareTo(b.Port));
         foreach (IPEndPoint endPoint in udpConnInfoArray)
         {
             if (port == endPoint.Port)

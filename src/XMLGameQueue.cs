@@ -19,7 +19,7 @@ public class XMLGameQueue : MonoBehaviour
     {
         XmlWriterSettings settings = new XmlWriterSettings();
         settings.Indent = true;
-        XmlWriter writer = XmlWriter.Create(filePath + xmlName + ".xml", settings);
+        using XmlWriter writer = XmlWriter.Create(filePath + xmlName + ".xml", settings);
         writer.WriteStartDocument();
 
         writer.WriteStartElement("GameData");
@@ -136,7 +136,7 @@ public class XMLGameQueue : MonoBehaviour
                 }
 
             }
-            data.Add(d);
+            if (n.ChildNodes[i].Name == "Player") data.Add(d);
         }
 
         return data;

@@ -24,7 +24,7 @@ public class XMLPlayerData : MonoBehaviour
 
         XmlWriterSettings settings = new XmlWriterSettings();
         settings.Indent = true;
-        XmlWriter writer = XmlWriter.Create(filePath + "/" + xmlName + ".xml", settings);
+        using XmlWriter writer = XmlWriter.Create(filePath + "/" + xmlName + ".xml", settings);
         writer.WriteStartDocument();
 
         writer.WriteStartElement(xmlName);

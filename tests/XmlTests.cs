@@ -28,11 +28,7 @@ public class XmlTests
 
         Assert.Equal(7781, queue.GetPort("game", Game.Folder + "/"));
         Assert.Equal("Infinity Isle (2)", queue.GetMap("game", Game.Folder + "/"));
-        var read = queue.GetPlayerData("game", Game.Folder + "/");
-        // The Game element comes first and carries no player.
-        Assert.Equal(3, read.Count);
-        Assert.Null(read[0].playerHwid);
-        Assert.Equal(players, read.GetRange(1, 2));
+        Assert.Equal(players, queue.GetPlayerData("game", Game.Folder + "/"));
     }
 
     [Fact]
