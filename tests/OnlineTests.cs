@@ -90,10 +90,18 @@ public class OnlineTests : IDisposable
         ann.Send("type \"Player Name\"");
         Assert.Contains("Button \"Register Button\" not interactable", ann.Until("Player name can't be empty."));
 
+        // Cat checks the same free name; once Ann has registered it, Cat's register is refused.
+        var cat = Client(7812, "cat-device");
+        cat.Until("InputField \"Player Name\"");
+        cat.Send("type \"Player Name\" Ann");
+        cat.Until("Player name is avaliable.");
         ann.Send("type \"Player Name\" Ann\nwait 0.5\nclick \"Register Button\"");
         Assert.DoesNotContain("Player Name", ann.Until(Lobby));
         Assert.Equal(("Ann", "false"), (db.GetPlayer("ann-device").name, db.GetPlayer("ann-device").isBanned));
         master.Logged("(Ann - ann-device)");
+        cat.Send("click \"Register Button\"");
+        Assert.Contains("Button \"Register Button\" not interactable", cat.Until("Player name is not avaliable."));
+        Assert.Null(db.GetPlayer("cat-device"));
     }
 
     [Fact]
@@ -116,14 +124,22 @@ public class OnlineTests : IDisposable
         ann.Send("choose \"Player 1 Color\" 3");
         bob.Until("Dropdown \"Player 1 Color\" \"Green\"");
 
-        // Bob leaves and his slot is free; then the host leaves, and the game and its button are gone.
+        // Bob leaves and his slot is free; he joins again, then the host leaves: both return to the lobby, and the game
+        // and its button are gone.
         bob.Send("click \"Leave Game Button\"");
         bob.Until(Lobby);
         ann.Until("Dropdown \"Player 2 Slot\" \"Open\"");
+        bob.Send("click \"Game Button(Clone)\"");
+        ann.Until("Dropdown \"Player 2 Slot\" \"Bob\"");
         ann.Send("click \"Leave Game Button\"");
         ann.Until(Lobby);
+        bob.Until(Lobby);
         master.Logged("Game removed because there is no host.");
         Assert.DoesNotContain("Game Button(Clone)", bob.Until("\"FPS Text\""));
+
+        // The master server's own player (client 0) creates a game and gets its slot's controls.
+        master.Send("click \"Create Game Button\"");
+        master.Until("Dropdown \"Player 1 Faction\" \"Allies\" interactable");
     }
 
     [Fact]
