@@ -135,6 +135,7 @@ public class OnlineTests : IDisposable
         ann.Until(Lobby);
         bob.Until(Lobby);
         master.Logged("Game removed because there is no host.");
+        Thread.Sleep(1000); // the removal reaches Bob after the master has logged it
         Assert.DoesNotContain("Game Button(Clone)", bob.Until("\"FPS Text\""));
 
         // The master server's own player (client 0) creates a game and gets its slot's controls.
