@@ -1,6 +1,6 @@
 /*
- * Trains infantry on the host. BuildTick counts down the last entry in the production queue in
- * 0.01 steps, spawns that unit at unitSpawn, then moves on to the new last entry until the queue
+ * Trains infantry on the host. BuildTick counts down the last entry in the production queue by
+ * each frame's time, spawns that unit at unitSpawn, then moves on to the new last entry until the queue
  * is empty. Update rebuilds a synced count of queued Peacekeepers. Once health reaches zero,
  * Update sends the death request, whose client call removes this building from every client's HUD
  * tab and selection lists.
@@ -49,12 +49,12 @@ public class AlliesBarracks : Building
         bool loop = true;
         while (loop)
         {
-            yield return new WaitForSeconds(0.01f); 
+            yield return null; 
             // While on hold, the countdown pauses without losing the time already spent; for
-            // example, a 5-second build needs 500 unheld ticks.
+            // example, a 5-second build needs 5 unheld seconds.
             if (!onHold.Value)
             {
-                timeLeftToBuild.Value -= 0.01f;
+                timeLeftToBuild.Value -= Time.deltaTime;
                 if (timeLeftToBuild.Value <= 0)
                 {
                     Rpcs.SpawnUnit((string)producingPrefab.Value, (string)assignedHwid.Value, unitSpawn.position, unitSpawn.rotation, 100, clientid);

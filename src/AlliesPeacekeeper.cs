@@ -165,15 +165,7 @@ public class AlliesPeacekeeper : Unit
             StartCoroutine(WaitForTransition());
         }
 
-        ClientRpcParams clientRpcParams = new ClientRpcParams
-        {
-            Send = new ClientRpcSendParams
-            {
-                TargetClientIds = new ulong[] { clientid }
-            }
-        };
-
-        SwitchAbilityClientRpc(clientRpcParams);
+        SwitchAbilityClientRpc(clientid);
     }
 
     IEnumerator WaitForTransition()
@@ -184,7 +176,7 @@ public class AlliesPeacekeeper : Unit
     }
 
     [ClientRpc]
-    void SwitchAbilityClientRpc(ClientRpcParams clientRpcParams = default)
+    void SwitchAbilityClientRpc(ulong clientid)
     {
         if (NetworkManager == null || NetworkManager.IsListening == false)
         {
@@ -204,7 +196,10 @@ public class AlliesPeacekeeper : Unit
             abilityImage = shieldImage;
         }
 
-        UI_PlayerHUD.instance.DeInitSelectedUI(true);
-        UI_PlayerHUD.instance.InitSelectedUI(this, null, true);
+        if (clientid == NetworkManager.Singleton.LocalClientId)
+        {
+            UI_PlayerHUD.instance.DeInitSelectedUI(true);
+            UI_PlayerHUD.instance.InitSelectedUI(this, null, true);
+        }
     }
 }

@@ -125,20 +125,24 @@ public class Building : NetworkBehaviour
             healthUIObject.SetActive(false);
     }
 
-    public virtual void StartProduction(ulong clientid, string prefabName, float time, int completedIndex)
+    public virtual void StartProduction(string prefabName, float time, int completedIndex)
     {
-        StartProductionServerRpc(clientid, prefabName, time, completedIndex);
+        StartProductionServerRpc(prefabName, time, completedIndex);
     }
 
-    public void StartProductionQueue(ulong clientid, string prefabName, float time, int completedIndex)
+    public void StartProductionQueue(string prefabName, float time, int completedIndex)
     {
         // It automatically adds it to the end of the queue
-        StartProductionQueueServerRpc(clientid, prefabName, time, completedIndex);
+        StartProductionQueueServerRpc(prefabName, time, completedIndex);
     }
 
     [ServerRpc(RequireOwnership = false)]
-    void StartProductionServerRpc(ulong clientid, string prefabName, float time, int completedIndex)
+    void StartProductionServerRpc(string prefabName, float time, int completedIndex, ServerRpcParams serverRpcParams = default)
     {
+        ulong clientid = serverRpcParams.Receive.SenderClientId;
+        if (NetworkManager.ConnectedClients[clientid].PlayerObject.GetComponent<Player>().playerHwid.Value != assignedHwid.Value)
+            return;
+
         producingPrefab.Value = prefabName;
         timeLeftToBuild.Value = time;
 
@@ -149,8 +153,12 @@ public class Building : NetworkBehaviour
     }
 
     [ServerRpc(RequireOwnership = false)]
-    void StartProductionQueueServerRpc(ulong clientid, string prefabName, float time, int completedIndex)
+    void StartProductionQueueServerRpc(string prefabName, float time, int completedIndex, ServerRpcParams serverRpcParams = default)
     {
+        ulong clientid = serverRpcParams.Receive.SenderClientId;
+        if (NetworkManager.ConnectedClients[clientid].PlayerObject.GetComponent<Player>().playerHwid.Value != assignedHwid.Value)
+            return;
+
         productionQueuePrefab.Add(prefabName);
         productionQueueTime.Add(time);
 
@@ -196,11 +204,11 @@ public class Building : NetworkBehaviour
 
         while (loop)
         {
-            yield return new WaitForSeconds(0.01f);
+            yield return null;
 
             if (onHold.Value == false)
             {
-                timeLeftToBuild.Value -= 0.01f;
+                timeLeftToBuild.Value -= Time.deltaTime;
 
                 if (timeLeftToBuild.Value <= 0)
                 {

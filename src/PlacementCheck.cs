@@ -46,14 +46,14 @@ public class PlacementCheck : MonoBehaviour {
     }
 
     private bool GroundCheck() {
-        var highestPoint = 0f;
-        var lowestPoint = 0f;
+        var highestPoint = float.MinValue;
+        var lowestPoint = float.MaxValue;
         foreach (var p in points) {
             if (Physics.Raycast(p.position, Vector3.down, out var hit,
-                    Mathf.Infinity, terrainLayer))
-                if (hit.point.y > highestPoint)
-                    highestPoint = hit.point.y;
-                else if (hit.point.y < lowestPoint) lowestPoint = hit.point.y;
+                    Mathf.Infinity, terrainLayer)) {
+                highestPoint = Mathf.Max(highestPoint, hit.point.y);
+                lowestPoint = Mathf.Min(lowestPoint, hit.point.y);
+            }
         }
 
         return highestPoint - lowestPoint <

@@ -41,7 +41,7 @@ public class PlayerCamera : NetworkBehaviour
         int maxTime = 15;
         while (loop)
         {
-            if ((IsLocalPlayer && NetworkManager.Singleton.IsConnectedClient) || IsHost)
+            if (IsLocalPlayer && (NetworkManager.Singleton.IsConnectedClient || IsHost))
             {
                 instance = this;
                 Cursor.visible = true;

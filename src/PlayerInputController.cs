@@ -135,6 +135,13 @@ public class PlayerInputController : NetworkBehaviour
                     }
                 }
             }
+            else if (buildingHover != null)
+            {
+                UI_PlayerHUD.instance.attackTooltip.SetActive(false);
+                unitAttack = false;
+                buildingHover.OffHover();
+                buildingHover = null;
+            }
         }
     }
 
@@ -150,11 +157,27 @@ public class PlayerInputController : NetworkBehaviour
 
     private void OnDisable()
     {
-        input.FindActionMap("Player Debug").Disable();
-        input.FindActionMap("Player Camera").Disable();
-        input.FindActionMap("Player Selection Controller").Disable();
-        input.FindActionMap("Player Units and Buildings").Disable();
-        input.FindActionMap("Player Production Tab").Disable();
+        if (IsLocalPlayer)
+        {
+            input.FindActionMap("Player Debug").Disable();
+            input.FindActionMap("Player Camera").Disable();
+            input.FindActionMap("Player Selection Controller").Disable();
+            input.FindActionMap("Player Units and Buildings").Disable();
+            input.FindActionMap("Player Production Tab").Disable();
+        }
+    }
+
+    private void OnDestroy()
+    {
+        input.FindActionMap("Player Camera").FindAction("Toggle Camera Mouse Movement").performed -= playerCamera.ToggleMouseMovement;
+        input.FindActionMap("Player Selection Controller").FindAction("Do Action").performed -= DoUnitAction;
+        input.FindActionMap("Player Selection Controller").FindAction("Deselect").performed -= selectionController.DeselectEverything;
+        input.FindActionMap("Player Selection Controller").FindAction("Select").performed -= selectionController.SingleSelect;
+        input.FindActionMap("Player Units and Buildings").FindAction("Use Ability").performed -= UnitAbility;
+        input.FindActionMap("Player Units and Buildings").FindAction("Attack Move").performed -= UnitAttackMove;
+        input.FindActionMap("Player Debug").FindAction("Toggle Friendly Fire").performed -= ToggleFriendlyFire;
+        input.FindActionMap("Player Production Tab").FindAction("Left Click UI").performed -= PTabLeftClick;
+        input.FindActionMap("Player Production Tab").FindAction("Right Click UI").performed -= PTabRightClick;
     }
 
     private void DoUnitAction(InputAction.CallbackContext context)

@@ -150,8 +150,8 @@ public class PlayerSelectionController : NetworkBehaviour
             if (Physics.Raycast(PlayerCamera.instance.playerCamera.ScreenPointToRay(Input.mousePosition), out hit, Mathf.Infinity, terrainMask))
             {
                 hitPoint = hit.point;
+                formations.MoveInFormation(hit.point);
             }
-            formations.MoveInFormation(hit.point);
             foreach (Unit unit in selectedUnits)
             {
                 if (inputController.attackMove)
@@ -199,9 +199,8 @@ public class PlayerSelectionController : NetworkBehaviour
                 if (Physics.Raycast(PlayerCamera.instance.playerCamera.ScreenPointToRay(Input.mousePosition), out hit, Mathf.Infinity, terrainMask))
                 {
                     hitPoint = hit.point;
+                    formations.GhostFormation(hit.point);
                 }
-
-                formations.GhostFormation(hit.point);
             }
         }
     }

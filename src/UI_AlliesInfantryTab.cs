@@ -109,7 +109,7 @@ public class UI_AlliesInfantryTab : MonoBehaviour {
 
     public void AlliesPeacekeeper(){
         
-        building.StartProductionQueue(NetworkManager.Singleton.LocalClientId, "Allies Peacekeeper", 1f, 1);
+        building.StartProductionQueue("Allies Peacekeeper", 1f, 1);
         if(alliesBarracks.peacekeeperCount.Value <= 0){
             PlayerSoundController.instance.PlaySound(4);
         }

@@ -138,7 +138,7 @@ public class UI_AlliesProductionTab : MonoBehaviour {
         currentTimer = alliesBarracksTimer;
         alliesBarracksTimer.color = Pointers.normalTimerColor;
         buildTime = 1f;
-        building.StartProduction(NetworkManager.Singleton.LocalClientId, "Allies Barracks Build", 1f, 0);
+        building.StartProduction("Allies Barracks Build", 1f, 0);
         PlayerSoundController.instance.PlaySound(0);
     }
 

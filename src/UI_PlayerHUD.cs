@@ -222,7 +222,7 @@ public class UI_PlayerHUD : NetworkBehaviour
                 tabObject.GetComponentInChildren<TextMeshProUGUI>().text = string.Format("{0}", i);
                 // Each loop pass declares its own building variable, so every listener opens the
                 // building it was created for.
-                b.onClick.AddListener(() => SwitchTab(building, tabObject));
+                b.onClick.AddListener(() => SwitchTab(building, b.gameObject));
                 b.transform.SetParent(secondaryPanel.transform);
                 b.transform.position = Vector3.zero;
                 if (selectedTabIndex == 0)
@@ -264,7 +264,7 @@ public class UI_PlayerHUD : NetworkBehaviour
                 tabObject = Instantiate(tabPrefab);
                 Button b = tabObject.GetComponent<Button>();
                 tabObject.GetComponentInChildren<TextMeshProUGUI>().text = string.Format("{0}", i);
-                b.onClick.AddListener(() => SwitchTab(building, tabObject));
+                b.onClick.AddListener(() => SwitchTab(building, b.gameObject));
                 b.transform.SetParent(secondaryPanel.transform);
                 b.transform.position = Vector3.zero;
                 if (selectedTabIndex == 2)

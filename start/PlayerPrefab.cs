@@ -13,8 +13,12 @@ public static class PlayerPrefab
 {
     const int TerrainLayer = 6;
 
+    // The input actions asset, one for the run, which every player object refers to as a prefab's asset does.
+    static InputActionAsset controls;
+
     public static void Register()
     {
+        controls = InputActionAsset.FromJson(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Controls.inputactions")));
         Engine.RegisterPrefab("Player", BuildPlayer);
         Engine.RegisterPrefab("UI/Tab Button", BuildTabButton);
     }
@@ -46,8 +50,7 @@ public static class PlayerPrefab
         Wire.Set(selection, "inputController", input);
         Wire.Set(selection, "terrainMask", terrainMask);
 
-        var controls = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Controls.inputactions"));
-        Wire.Set(input, "input", InputActionAsset.FromJson(controls));
+        Wire.Set(input, "input", controls);
         Wire.Set(input, "selectionController", selection);
         Wire.Set(input, "productionTab", productionTab);
         Wire.Set(input, "playerCamera", playerCamera);

@@ -66,4 +66,27 @@ public class LocalGameTests
         Assert.Equal("Pack Up Icon", ability.sprite.name);
         Assert.Equal(255, ((Color32)ability.color).a);
     }
+
+    [Fact]
+    public void PackingAYardClosesItsOpenTabAloneWhicheverTabCameLast()
+    {
+        // A second yard after the barracks: its tab is the newest.
+        Game.Play(Local.Barracks);
+        Rpcs.SpawnBuilding("Allies Construction Yard", SystemInfo.deviceUniqueIdentifier, new Vector3(-200, 0, -400), Quaternion.identity, 100, true);
+        Game.Wait(1);
+        var hud = UI_PlayerHUD.instance;
+        var yards = PlayerSelectionController.instance.productionBuildings.ToList();
+        var barracks = PlayerSelectionController.instance.infantryBuildings.Single();
+        // The first yard's tab is open: packing that yard (what Q calls) closes its panel.
+        hud.productionTabs[yards[0]].GetComponent<Button>().onClick.Invoke();
+        yards[0].UseAbility();
+        Game.Wait(0.5f);
+        Assert.False(Local.Active("Allies Production"));
+        // The barracks' tab is open: packing the other yard leaves it open.
+        Game.Find<Button>("Infantry Button").onClick.Invoke();
+        hud.infantryTabs[barracks].GetComponent<Button>().onClick.Invoke();
+        yards[1].UseAbility();
+        Game.Wait(0.5f);
+        Assert.True(Local.Active("Allies Infantry"));
+    }
 }

@@ -20,7 +20,7 @@ public class ProductionTests
     [Fact]
     public void BuildABarracksOnTheYardsTab()
     {
-        Game.Play(Local.Start + Timer + "wait 0.5\nscreen\nwait 1.5\nscreen\n" + Timer + "mouse 960 700\nwait 0.3\nscreen\npress Mouse0\nwait 0.3\nscreen\nwait 1.5\n");
+        Game.Play(Local.Start + Timer + "wait 0.5\nscreen\nwait 0.7\nscreen\n" + Timer + "mouse 960 700\nwait 0.3\nscreen\npress Mouse0\nwait 0.3\nscreen\nwait 1.5\n");
         var s = Screens();
         Assert.Matches("Allies Barracks Timer\" fill 0\\.[1-9]\\d colour \\(0\\.49", s[0]);
         Assert.Contains("Allies Barracks Timer\" fill 1.00 colour (0.00, 1.00, 0.00, 0.69)", s[1]);
@@ -37,6 +37,15 @@ public class ProductionTests
         Assert.Empty(Object.FindObjectsOfType<AlliesBarracksBuild>());
         Assert.True(Game.Find<Button>("Infantry Button").interactable);
         Assert.Equal(new[] { "Allies Building", "Allies Construction Completed" }, Local.Sounds().Distinct());
+    }
+
+    [Fact]
+    public void AOneSecondBuildTakesOneSecondOfGameTime()
+    {
+        Game.Play(Local.Start + Timer + "wait 1.1\n");
+        Assert.True(Object.FindObjectOfType<AlliesConstructionYard>().isReady.Value);
+        Game.Play(Local.Barracks + Infantry + Peacekeeper + "wait 1.1\n");
+        Assert.Single(Object.FindObjectsOfType<AlliesPeacekeeper>());
     }
 
     [Fact]
@@ -90,6 +99,18 @@ public class ProductionTests
         Assert.Equal(Color.red, Ghost("960 560", "press Mouse0\nwait 1.5\n"));
         Assert.True(PlayerBuildingController.instance.buildMode);
         Assert.Empty(Object.FindObjectsOfType<AlliesBarracks>());
+    }
+
+    [Fact]
+    public void GhostIsGreenOnEvenGroundAboveTheSea()
+    {
+        Ghost("960 700");
+        var hill = new GameObject("Hill") { layer = 6 };
+        hill.transform.position = new Vector3(-600, 2.5f, -360);
+        hill.AddComponent<BoxCollider>().size = new Vector3(60, 5, 60);
+        Game.Wait(0.1f);
+        Assert.Equal(5, PlayerBuildingController.instance.buildingGhost.transform.position.y, 1);
+        Assert.True(PlayerBuildingController.instance.canPlace);
     }
 
     [Fact]

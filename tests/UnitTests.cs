@@ -61,6 +61,17 @@ public class UnitTests
     }
 
     [Fact]
+    public void OrdersWithThePointerOffTheTerrainMoveNoUnitAndShowNoGhosts()
+    {
+        // The camera pans to the island's west shore; the pointer is over the sea beyond it.
+        Game.Play(Train + Select + "down LeftArrow\nwait 20\nup LeftArrow\nmouse 100 900\nwait 0.1\npress Mouse1\ndown LeftControl\ndown Mouse0\nwait 0.2\nscreen\nup Mouse0\nup LeftControl\nwait 3");
+        Assert.Equal(Vector3.zero, PlayerCamera.instance.terrainHitPoint);
+        Assert.DoesNotContain("Ghost(Clone)", Screens[0]);
+        var spawn = Game.Find<Transform>("Unit Spawn").position;
+        Assert.All(Units, u => Assert.True(Vector3.Distance(spawn, u.transform.position) < 20));
+    }
+
+    [Fact]
     public void CtrlDragShowsGhostsAndReleaseMovesUnitsOntoThem()
     {
         Game.Play(Train + Select + "click \"Line Formation Button\"\nmouse 1100 300\ndown LeftControl\ndown Mouse0\nwait 0.2\npress F\nwait 0.1\nscreen\nup Mouse0\nup LeftControl\nwait 5");

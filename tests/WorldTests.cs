@@ -38,6 +38,29 @@ public class WorldTests
     }
 
     [Fact]
+    public void AnotherClientsPlayerObjectLeavesTheCameraAndTheInputToTheHostsPlayer()
+    {
+        Local();
+        var camera = PlayerCamera.instance;
+        // As the host does when a client joins, and when it leaves.
+        var other = ((GameObject)UnityEngine.Object.Instantiate(Unity.Netcode.NetworkManager.Singleton.PlayerPrefab)).GetComponent<Unity.Netcode.NetworkObject>();
+        other.IsPlayerObject = true;
+        other.OwnerClientId = 1;
+        other.Spawn();
+        Game.Wait(0.5f);
+        Assert.Same(camera, PlayerCamera.instance);
+        other.Despawn();
+        Game.Wait(0.1f);
+        // A click on the yard still selects it.
+        Input.mousePosition = new Vector3(960, 518, 0);
+        Input.Press(KeyCode.Mouse0);
+        Game.Wait(0.1f);
+        Input.Release(KeyCode.Mouse0);
+        Input.Clear();
+        Assert.IsType<AlliesConstructionYard>(PlayerSelectionController.instance.selectedBuilding);
+    }
+
+    [Fact]
     public void StatusHudColoursEachFigureByItsThresholds()
     {
         Game.Play("wait 1");
