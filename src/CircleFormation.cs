@@ -27,7 +27,8 @@ public struct CircleFormation : IFormation
 
             float posX, posZ = 0f;
             float arc = 0;
-            float angleBetweenUnits = circleAngle / unitCount;
+            // A closed circle has as many gaps as units; an arc has one fewer, so both of its ends are taken.
+            float angleBetweenUnits = circleAngle / (circleAngle < 360 ? unitCount - 1 : unitCount);
             float halfAngle = angleBetweenUnits / 2f;
             // The chord between neighbours is 2r·sin(half angle), so this radius makes each chord
             // equal to spacing. For example, 4 units over 360 degrees are 90 degrees apart; with

@@ -28,6 +28,7 @@ public class Screenshot : MonoBehaviour {
 		RenderTexture.active = null;
 		Destroy(rt);
 		byte[] bytes = screenShot.EncodeToPNG();
+		Destroy(screenShot);
 		File.WriteAllBytes(filename, bytes);
 		Debug.Log(string.Format("Screenshot: {0}", filename));
 	}

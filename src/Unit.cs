@@ -254,14 +254,14 @@ public class Unit : NetworkBehaviour
                         //check for targets to attack to initialize a attack tick
                         else if (unitsInRange.Count > 0 && attackingBuilding == null)
                         {
-                            Unit unit = unitsInRange.Find(u => allowFriendlyFire == (u.assignedHwid.Value == assignedHwid.Value)) ?? unitsInRange[0];
+                            Unit unit = unitsInRange.Find(u => allowFriendlyFire || u.assignedHwid.Value != assignedHwid.Value) ?? unitsInRange[0];
 
                             //update and attack to attack the first avaliable target in the list
                             if (agent.isStopped)
                             {
                                 if (!unit.unitIsDead.Value)
                                 {
-                                    if (allowFriendlyFire && unit.assignedHwid.Value == assignedHwid.Value)
+                                    if (allowFriendlyFire)
                                     { attackingUnit = unit; isAttacking = true; }
                                     else if (!allowFriendlyFire && unit.assignedHwid.Value != assignedHwid.Value)
                                     { attackingUnit = unit; isAttacking = true; }
@@ -272,7 +272,7 @@ public class Unit : NetworkBehaviour
                             {
                                 if (!unit.unitIsDead.Value)
                                 {
-                                    if (allowFriendlyFire && unit.assignedHwid.Value == assignedHwid.Value)
+                                    if (allowFriendlyFire)
                                     { attackingUnit = unit; isAttacking = true; }
                                     else if (!allowFriendlyFire && unit.assignedHwid.Value != assignedHwid.Value)
                                     { attackingUnit = unit; isAttacking = true; }
