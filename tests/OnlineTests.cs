@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -200,6 +201,13 @@ public class OnlineTests : IDisposable
         ann.Send("click \"Allies Barracks Timer\"\nwait 12\nclick \"Allies Barracks Timer\"\nmouse 1200 600\nwait 0.5\npress Mouse0");
         ann.Logged("[audio] Allies Construction Completed");
         bob.Until("SkinnedMeshRenderer \"Allies Barracks Model\" at (-564.60, 0.00, -384.54)");
+
+        // Ann trains a peacekeeper, selects it and switches it to its shield: Bob sees the shield too.
+        ann.Send("click \"Infantry Button\"\nclick \"Allies Peacekeeper Timer\"");
+        var at = Regex.Match(ann.Until("\"Allies Peacekeeper Model\""), "\"Allies Peacekeeper Model\" at .* on screen \\((\\d+), (\\d+)\\)");
+        int x = int.Parse(at.Groups[1].Value), y = int.Parse(at.Groups[2].Value);
+        ann.Send($"mouse {x - 40} {y - 40}\ndown Mouse0\nmouse {x + 40} {y + 40}\nwait 0.1\nup Mouse0\nwait 0.1\npress Q");
+        Assert.DoesNotContain("MeshRenderer \"Weapon\"", bob.Until("MeshRenderer \"Shield\""));
 
         // Both quit, and the game server quits too: its port is free again.
         ann.Send("quit");
