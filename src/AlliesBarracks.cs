@@ -28,7 +28,7 @@ public class AlliesBarracks : Building
             // example, two queued Peacekeepers give 2.
             for (int i = 0; i < productionQueuePrefab.Count; i++)
             {
-                if (productionQueuePrefab[i] == "Allies Peacekeeper"){
+                if (productionQueuePrefab[i] == Pointers.alliesPeacekeeper){
                     peacekeeperCount.Value += 1;
                 }
             }

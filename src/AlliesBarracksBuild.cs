@@ -5,7 +5,7 @@ public class AlliesBarracksBuild : OtherBuilding {
         if (IsHost) {
             if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1)
                 if (playDefault) {
-                    Rpcs.SpawnBuilding("Allies Barracks", assignedHwid.Value, transform.position,
+                    Rpcs.SpawnBuilding(Pointers.alliesBarracks, assignedHwid.Value, transform.position,
                         transform.rotation,
                         100, true);
                     Rpcs.DespawnObject(NetworkObjectId);

@@ -5,12 +5,12 @@ public class AlliesMCVTransform : OtherBuilding {
         if (IsHost) {
             if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 1 && IsHost) {
                 if (playDefault) {
-                    Rpcs.SpawnBuilding("Allies Construction Yard", assignedHwid.Value,
+                    Rpcs.SpawnBuilding(Pointers.alliesConstructionYard, assignedHwid.Value,
                         transform.position,
                         transform.rotation, health.Value, true);
                     Rpcs.DespawnObject(NetworkObjectId);
                 } else {
-                    Rpcs.SpawnUnit("Allies MCV", assignedHwid.Value, transform.position,
+                    Rpcs.SpawnUnit(Pointers.alliesMCV, assignedHwid.Value, transform.position,
                         transform.rotation,
                         health.Value, NetworkManager.Singleton.LocalClientId);
                     Rpcs.DespawnObject(NetworkObjectId);

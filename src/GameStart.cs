@@ -174,7 +174,7 @@ public class GameStart : NetworkBehaviour
 
                 if (player.playerFaction == 0)
                 {
-                    Rpcs.SpawnBuilding("Allies Construction Yard", player.playerHwid, spawnpoint, spawnRotation, 100, true);
+                    Rpcs.SpawnBuilding(Pointers.alliesConstructionYard, player.playerHwid, spawnpoint, spawnRotation, 100, true);
                 }
 
                 playerConnections.Value += 1;
@@ -282,7 +282,7 @@ public class GameStart : NetworkBehaviour
                 }
 
                 spawnRotation = spawnLocation.transform.rotation;
-                Rpcs.SpawnBuilding("Allies Construction Yard", SystemInfo.deviceUniqueIdentifier, spawnpoint, spawnRotation, 100, true);
+                Rpcs.SpawnBuilding(Pointers.alliesConstructionYard, SystemInfo.deviceUniqueIdentifier, spawnpoint, spawnRotation, 100, true);
                 break;
             }
         }

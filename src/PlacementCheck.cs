@@ -10,8 +10,8 @@ public class PlacementCheck : MonoBehaviour {
     [SerializeField] public List<GameObject> excludeFromCheck = new List<GameObject>();
 
     [SerializeField] private float placementRadius;
-    private readonly Color32 canPlaceC = new Color32(0, 255, 0, 255);
-    private readonly Color32 cantPlaceC = new Color32(255, 0, 0, 255);
+    private readonly Color32 canPlaceC = Pointers.green;
+    private readonly Color32 cantPlaceC = Pointers.red;
 
     private PlayerBuildingController buildController;
     private readonly float maxDifference = 1.5f;

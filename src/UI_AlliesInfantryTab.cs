@@ -45,9 +45,9 @@ public class UI_AlliesInfantryTab : MonoBehaviour {
                 alliesPeacekeeperTimer.fillAmount = 0;
             }
 
-            if((string)alliesBarracks.producingPrefab.Value == "Allies Peacekeeper"){
+            if((string)alliesBarracks.producingPrefab.Value == Pointers.alliesPeacekeeper){
                 
-                alliesPeacekeeperTimer.fillAmount = building.timeLeftToBuild.Value / 1f;
+                alliesPeacekeeperTimer.fillAmount = building.timeLeftToBuild.Value / Pointers.alliesPeacekeeperBuildTime;
             }
         }
     }
@@ -98,7 +98,7 @@ public class UI_AlliesInfantryTab : MonoBehaviour {
 
                     if(hitObjects[0] == alliesPeacekeeperTimer.gameObject){
 
-                        building.CancelProduction(true, "Allies Peacekeeper", 1f);
+                        building.CancelProduction(true, Pointers.alliesPeacekeeper, Pointers.alliesPeacekeeperBuildTime);
                     }
                     PlayerSoundController.instance.PlaySound(2);
                    
@@ -109,7 +109,7 @@ public class UI_AlliesInfantryTab : MonoBehaviour {
 
     public void AlliesPeacekeeper(){
         
-        building.StartProductionQueue("Allies Peacekeeper", 1f, 1);
+        building.StartProductionQueue(Pointers.alliesPeacekeeper, Pointers.alliesPeacekeeperBuildTime, 1);
         if(alliesBarracks.peacekeeperCount.Value <= 0){
             PlayerSoundController.instance.PlaySound(4);
         }

@@ -137,8 +137,8 @@ public class UI_AlliesProductionTab : MonoBehaviour {
 
         currentTimer = alliesBarracksTimer;
         alliesBarracksTimer.color = Pointers.normalTimerColor;
-        buildTime = 1f;
-        building.StartProduction("Allies Barracks Build", 1f, 0);
+        buildTime = Pointers.alliesBarracksBuildTime;
+        building.StartProduction(Pointers.alliesBarracksBuild, Pointers.alliesBarracksBuildTime, 0);
         PlayerSoundController.instance.PlaySound(0);
     }
 

@@ -27,29 +27,29 @@ public class UI_CarryOverHUD : NetworkBehaviour
 		{
 			float fps = Player.instance.fps;
 			if (fps <= 30)
-				color = "#FF0000"; // Red
+				color = Pointers.redHex;
 			else if (fps > 30 && fps < 60)
-				color = "#FFFF00"; // Yellow
+				color = Pointers.yellowHex;
 			else if (fps >= 60)
-				color = "#00FF00"; // Green
+				color = Pointers.greenHex;
 			fpsT.text = $"FPS: <color={color}>{fps}</color>";
 			
 			float ping = Player.instance.ping;
 			if (ping <= 100)
-				color = "#00FF00"; // Green
+				color = Pointers.greenHex;
 			else if (ping > 100 && ping <= 200)
-				color = "#FFFF00"; // Yellow
+				color = Pointers.yellowHex;
 			else if (ping > 200)
-				color = "#FF0000"; // Red
+				color = Pointers.redHex;
 			pingT.text = $"Ping: <color={color}>{ping}</color>ms";
 			
 			float rpcPing = Mathf.Round(Player.instance.rpcPing);
 			if (rpcPing <= 100)
-				color = "#00FF00"; // Green
+				color = Pointers.greenHex;
 			else if (rpcPing > 100 && rpcPing <= 200)
-				color = "#FFFF00"; // Yellow
+				color = Pointers.yellowHex;
 			else if (rpcPing > 200)
-				color = "#FF0000"; // Red
+				color = Pointers.redHex;
 			rpcPingT.text = $"RPC Ping: <color={color}>{rpcPing}</color>ms";
 		}
 		
@@ -57,11 +57,11 @@ public class UI_CarryOverHUD : NetworkBehaviour
 		{
 			float serverFps = GameMultiplayerManager.instance.serverFps.Value;
 			if (serverFps <= 30)
-				color = "#FF0000"; // Red
+				color = Pointers.redHex;
 			else if (serverFps > 30 && serverFps < 55)
-				color = "#FFFF00"; // Yellow
+				color = Pointers.yellowHex;
 			else if (serverFps >= 55)
-				color = "#00FF00"; // Green
+				color = Pointers.greenHex;
 			serverFPST.text = $"Server FPS: <color={color}>{serverFps}</color>/60";
 		} else
 		{
