@@ -57,8 +57,8 @@ public class AlliesBarracks : Building
                 timeLeftToBuild.Value -= Time.deltaTime;
                 if (timeLeftToBuild.Value <= 0)
                 {
-                    Rpcs.SpawnUnit((string)producingPrefab.Value, (string)assignedHwid.Value, unitSpawn.position, unitSpawn.rotation, 100, clientid);
-                    productionQueuePrefab.Remove((string)producingPrefab.Value);
+                    Rpcs.SpawnUnit(producingPrefab.Value, assignedHwid.Value, unitSpawn.position, unitSpawn.rotation, 100, clientid);
+                    productionQueuePrefab.Remove(producingPrefab.Value);
                     productionQueueTime.Remove(buildTime);
                     if (productionQueuePrefab.Count > 0 && productionQueueTime.Count > 0)
                     {

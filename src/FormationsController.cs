@@ -43,7 +43,7 @@ public class FormationsController : MonoBehaviour
             if (parent != null)
             {
                 var hitPoint = PlayerCamera.instance.terrainHitPoint;
-                parent.transform.LookAt(new Vector3(hitPoint.x, hitPoint.y, hitPoint.z));
+                parent.transform.LookAt(hitPoint);
             }
 
             if (!Input.GetKey(KeyCode.Mouse0))

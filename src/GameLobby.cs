@@ -108,7 +108,7 @@ public class GameLobby : NetworkBehaviour
     bool loop = true;
     while (loop)
     {
-      yield return new WaitUntil(() => gameid.Value != 0 || gameid.Value != 0 );
+      yield return new WaitUntil(() => gameid.Value != 0);
       yield return new WaitForSeconds(1f);
     }
   }

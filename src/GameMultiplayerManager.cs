@@ -131,25 +131,23 @@ public class GameMultiplayerManager : NetworkBehaviour
         });
         yield return new WaitUntil(() =>
         {
-            return (string)Player.instance.playerName.Value != "";
+            return Player.instance.playerName.Value != "";
         });
         yield return new WaitUntil(() =>
         {
-            return (string)Player.instance.playerHwid.Value != "";
+            return Player.instance.playerHwid.Value != "";
         });
 
         GameStart.instance.ChangeConnectionCountServerRpc(true);
 
-        Rpcs.SendLog(string.Format("Client connected with ID: {0} ({1} - {2})", clientid, (string)Player.instance.playerName.Value, (string)Player.instance.playerHwid.Value));
+        Rpcs.SendLog(string.Format("Client connected with ID: {0} ({1} - {2})", clientid, Player.instance.playerName.Value, Player.instance.playerHwid.Value));
     }
 
     private IEnumerator ServerFPS()
     {
         while (true)
         {
-            float Fps = 0;
-            Fps = (int)(1f / Time.unscaledDeltaTime);
-            serverFps.Value = (int)Fps;
+            serverFps.Value = (int)(1f / Time.unscaledDeltaTime);
             yield return new WaitForSeconds(1);
         }
     }

@@ -80,12 +80,12 @@ public class GameStart : NetworkBehaviour
 
             yield return new WaitUntil(() =>
             {
-                return (string)Player.instance.playerHwid.Value != "";
+                return Player.instance.playerHwid.Value != "";
             });
 
             foreach (SpawnPoint spawnPoint in spawnPoints)
             {
-                if (string.Equals((string)spawnPoint.playerHwid.Value, (string)Player.instance.playerHwid.Value))
+                if (string.Equals(spawnPoint.playerHwid.Value, Player.instance.playerHwid.Value))
                 {
                     Player.instance.gameObject.transform.position = new Vector3(spawnPoint.transform.position.x, 125, spawnPoint.transform.position.z - 80);
                     Player.instance.SetPlayerColorServerRpc(spawnPoint.playerColor.Value);
@@ -102,7 +102,7 @@ public class GameStart : NetworkBehaviour
             {
                 Rpcs.SpawnBuildingJIP(building.NetworkObjectId, true);
 
-                if (string.Equals((string)building.assignedHwid.Value, (string)Player.instance.playerHwid.Value))
+                if (string.Equals(building.assignedHwid.Value, Player.instance.playerHwid.Value))
                 {
                     yield return new WaitUntil(() =>
                     {
@@ -263,7 +263,7 @@ public class GameStart : NetworkBehaviour
 
         yield return new WaitUntil(() =>
         {
-            return (string)Player.instance.playerHwid.Value != "";
+            return Player.instance.playerHwid.Value != "";
         });
 
         Vector3 spawnpoint = Vector3.zero;
@@ -297,7 +297,7 @@ public class GameStart : NetworkBehaviour
         {
             Rpcs.SpawnBuildingJIP(building.NetworkObjectId, true);
 
-            if (string.Equals((string)building.assignedHwid.Value, (string)Player.instance.playerHwid.Value))
+            if (string.Equals(building.assignedHwid.Value, Player.instance.playerHwid.Value))
             {
                 yield return new WaitUntil(() =>
                 {

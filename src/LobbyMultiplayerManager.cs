@@ -66,7 +66,7 @@ public class LobbyMultiplayerManager : NetworkBehaviour {
         yield return new WaitUntil(() => Player.instance != null &&
                                          NetworkManager.Singleton
                                              .IsConnectedClient);
-        yield return new WaitUntil(() => (string) Player.instance.playerHwid.Value != "");
+        yield return new WaitUntil(() => Player.instance.playerHwid.Value != "");
 
         Rpcs.SendLog(string.Format("Client connected with ID: {0} ({1} - {2})",
             clientid, Player.instance.playerName.Value,

@@ -93,9 +93,6 @@ public class Player : NetworkBehaviour {
     
     [ClientRpc]
     private void SendRPCCheckClientRpc(System.DateTime time, ClientRpcParams clientRpcParams = default) {
-        var span = System.DateTime.Now - time;
-        double result = span.TotalMilliseconds;
-        
-        rpcPing = (float)result;
+        rpcPing = (float)(System.DateTime.Now - time).TotalMilliseconds;
     }
 }

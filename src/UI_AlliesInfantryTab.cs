@@ -45,7 +45,7 @@ public class UI_AlliesInfantryTab : MonoBehaviour {
                 alliesPeacekeeperTimer.fillAmount = 0;
             }
 
-            if((string)alliesBarracks.producingPrefab.Value == Pointers.alliesPeacekeeper){
+            if(alliesBarracks.producingPrefab.Value == Pointers.alliesPeacekeeper){
                 
                 alliesPeacekeeperTimer.fillAmount = building.timeLeftToBuild.Value / Pointers.alliesPeacekeeperBuildTime;
             }
@@ -67,8 +67,7 @@ public class UI_AlliesInfantryTab : MonoBehaviour {
 
     public void MouseClick(int state){
         
-        List<GameObject> hitObjects = new List<GameObject>();
-        hitObjects = Utilities.RaycastMouse();
+        List<GameObject> hitObjects = Utilities.RaycastMouse();
 
         if(state == 0){
     

@@ -70,8 +70,7 @@ public class UI_AlliesProductionTab : MonoBehaviour {
 
     public void MouseClick(int state){
         
-        List<GameObject> hitObjects = new List<GameObject>();
-        hitObjects = Utilities.RaycastMouse();
+        List<GameObject> hitObjects = Utilities.RaycastMouse();
 
         if(state == 0){
             

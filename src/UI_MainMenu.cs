@@ -251,7 +251,7 @@ public class UI_MainMenu : NetworkBehaviour
         });
         XMLGameQueue.instance.QueueGame("local", Utilities.GetDataDirectory("/"), 0, "Infinity Isle (2)", 7778, playerDatas);
         yield return new WaitUntil(() => Utilities.CheckIfFileExists(Utilities.GetDataDirectory("/"), "local.xml", false));
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Infinity Isle (2)");
+        SceneManager.LoadScene("Infinity Isle (2)");
     }
     #endregion
 }

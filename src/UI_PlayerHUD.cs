@@ -298,8 +298,7 @@ public class UI_PlayerHUD : NetworkBehaviour
             // The UI hit test is taken at the moment of the click. The ability image must also
             // appear in the mouse raycast results before an ability fires.
             overUIObject = EventSystem.current.IsPointerOverGameObject();
-            List<GameObject> uiRaycastObjects;
-            uiRaycastObjects = Utilities.RaycastMouse();
+            List<GameObject> uiRaycastObjects = Utilities.RaycastMouse();
 
             // A selected unit takes precedence: a building's ability is used only when no unit is
             // held.

@@ -33,9 +33,8 @@ public class XMLGameQueue : MonoBehaviour
 
         writer.WriteEndElement();
 
-        foreach (PlayerStartData item in playerData)
+        foreach (PlayerStartData data in playerData)
         {
-            var data = item;
             writer.WriteStartElement("Player");
             writer.WriteElementString("playerName", data.playerName);
             writer.WriteElementString("playerHwid", data.playerHwid);
