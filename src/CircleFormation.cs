@@ -23,7 +23,7 @@ public struct CircleFormation : IFormation
             if (unitCount <= 1)
                 return new List<Vector3>() { Vector3.zero };
 
-            List<Vector3> trans = new List<Vector3>();
+            List<Vector3> positions = new List<Vector3>();
 
             float posX, posZ = 0f;
             float arc = 0;
@@ -40,11 +40,11 @@ public struct CircleFormation : IFormation
             {
                 posX = Mathf.Cos(Mathf.Deg2Rad * arc) * perfectRadius;
                 posZ = Mathf.Sin(Mathf.Deg2Rad * arc) * perfectRadius;
-                trans.Add(new Vector3(posX, 0, posZ));
+                positions.Add(new Vector3(posX, 0, posZ));
 
                 arc += angleBetweenUnits;
             }
 
-            return trans;
+            return positions;
         }
     }

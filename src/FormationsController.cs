@@ -10,7 +10,7 @@ public class FormationsController : MonoBehaviour
 
     [SerializeField] private bool pivotInMiddle = true;
 
-    private string formationS = "";
+    private string formationKey = "";
 
     [SerializeField] private PlayerSelectionController controller;
 
@@ -175,27 +175,27 @@ public class FormationsController : MonoBehaviour
     private List<Vector3> GetPositions(Vector3 hitPoint)
     {
 
-        if (formationS == "")
+        if (formationKey == "")
         {
             RectangleFormation();
         }
-        else if (formationS == "Li")
+        else if (formationKey == "Li")
         {
             LineFormation();
         }
-        else if (formationS == "Ci")
+        else if (formationKey == "Ci")
         {
             CircleFormation();
         }
-        else if (formationS == "Tr")
+        else if (formationKey == "Tr")
         {
             TriangleFormation();
         }
-        else if (formationS == "Co")
+        else if (formationKey == "Co")
         {
             ConeFormation();
         }
-        else if (formationS == "Re")
+        else if (formationKey == "Re")
         {
             RectangleFormation();
         }
@@ -248,30 +248,30 @@ public class FormationsController : MonoBehaviour
     public void LineFormation()
     {
         formation = new LineFormation(unitSpacing);
-        formationS = "Li";
+        formationKey = "Li";
     }
 
     public void CircleFormation()
     {
         formation = new CircleFormation(spacing: unitSpacing, 360);
-        formationS = "Ci";
+        formationKey = "Ci";
     }
 
     public void TriangleFormation()
     {
         formation = new TriangleFormation(unitSpacing, centerUnits: true, pivotInMiddle: false);
-        formationS = "Tr";
+        formationKey = "Tr";
     }
 
     public void ConeFormation()
     {
         formation = new ConeFormation(unitSpacing, pivotInMiddle);
-        formationS = "Co";
+        formationKey = "Co";
     }
 
     public void RectangleFormation()
     {
         formation = new RectangleFormation(rectangleColumnCount, unitSpacing, centerUnits: true, pivotInMiddle);
-        formationS = "Re";
+        formationKey = "Re";
     }
 }

@@ -176,21 +176,21 @@ public class GameLobby : NetworkBehaviour
 
     List<PlayerStartData> playerStartData = new();
 
-    foreach (var player in slots)
+    foreach (var slot in slots)
     {
-      if (player.playerHwid.Value != "")
+      if (slot.playerHwid.Value != "")
       {
         PlayerStartData data = new PlayerStartData()
         {
-          playerName = player.playerName.Value,
-          playerHwid = player.playerHwid.Value,
-          playerFaction = player.playerFaction.value,
-          playerColor = player.playerColor.value,
-          playerTeam = player.playerTeam.value
+          playerName = slot.playerName.Value,
+          playerHwid = slot.playerHwid.Value,
+          playerFaction = slot.playerFaction.value,
+          playerColor = slot.playerColor.value,
+          playerTeam = slot.playerTeam.value
         };
         playerStartData.Add(data);
 
-        clients.Add(player.playerid.Value); 
+        clients.Add(slot.playerid.Value); 
       }
     }
 

@@ -117,7 +117,7 @@ public class GameStart : NetworkBehaviour
 
     private IEnumerator WaitForPlayers(List<PlayerStartData> playerData)
     {
-        Vector3 spawnpoint = Vector3.zero;
+        Vector3 spawnPosition = Vector3.zero;
         Quaternion spawnRotation = Quaternion.identity;
 
         foreach (PlayerStartData player in playerData)
@@ -130,7 +130,7 @@ public class GameStart : NetworkBehaviour
                     {
                         if (Physics.Raycast(spawnLocation.transform.position, -transform.up, out RaycastHit hit, Mathf.Infinity, terrainMask))
                         {
-                            spawnpoint = hit.point;
+                            spawnPosition = hit.point;
                         }
 
                         spawnLocation.spawnTaken.Value = true;
@@ -174,7 +174,7 @@ public class GameStart : NetworkBehaviour
 
                 if (player.playerFaction == 0)
                 {
-                    Rpcs.SpawnBuilding(Pointers.alliesConstructionYard, player.playerHwid, spawnpoint, spawnRotation, 100, true);
+                    Rpcs.SpawnBuilding(Pointers.alliesConstructionYard, player.playerHwid, spawnPosition, spawnRotation, 100, true);
                 }
 
                 playerConnections.Value += 1;
@@ -266,7 +266,7 @@ public class GameStart : NetworkBehaviour
             return Player.instance.playerHwid.Value != "";
         });
 
-        Vector3 spawnpoint = Vector3.zero;
+        Vector3 spawnPosition = Vector3.zero;
         Quaternion spawnRotation = Quaternion.identity;
 
         foreach (SpawnPoint spawnLocation in spawnPoints)
@@ -278,11 +278,11 @@ public class GameStart : NetworkBehaviour
             {
                 if (Physics.Raycast(spawnLocation.transform.position, -transform.up, out RaycastHit hit, Mathf.Infinity, terrainMask))
                 {
-                    spawnpoint = hit.point;
+                    spawnPosition = hit.point;
                 }
 
                 spawnRotation = spawnLocation.transform.rotation;
-                Rpcs.SpawnBuilding(Pointers.alliesConstructionYard, SystemInfo.deviceUniqueIdentifier, spawnpoint, spawnRotation, 100, true);
+                Rpcs.SpawnBuilding(Pointers.alliesConstructionYard, SystemInfo.deviceUniqueIdentifier, spawnPosition, spawnRotation, 100, true);
                 break;
             }
         }

@@ -14,15 +14,15 @@ public struct LineFormation : IFormation
         }
         public List<Vector3> GetPositions(int unitCount)
         {
-            List<Vector3> trans = new List<Vector3>();
+            List<Vector3> positions = new List<Vector3>();
             // Half the row's width centres it. For example, 3 units at spacing 2 give an offset of
             // 2 and x values of -2, 0 and 2.
             float middleOffset = ((unitCount - 1) * spacing) / 2f;
             for (int i = 0; i < unitCount; i++)
             {
-                trans.Add(new Vector3((i * (spacing)) - middleOffset, 0, 0));
+                positions.Add(new Vector3((i * (spacing)) - middleOffset, 0, 0));
             }
 
-            return trans;
+            return positions;
         }
     }

@@ -64,9 +64,9 @@ public class LobbyManager : NetworkBehaviour
                 break;
             }
 
-            foreach (var g in games)
+            foreach (var game in games)
             {
-                ClientRefreshServerRpc(NetworkManager.Singleton.LocalClientId, g.Key);
+                ClientRefreshServerRpc(NetworkManager.Singleton.LocalClientId, game.Key);
             }
 
             yield return new WaitForSeconds(1);
@@ -101,8 +101,8 @@ public class LobbyManager : NetworkBehaviour
     [ServerRpc(RequireOwnership = false)]
     void RefreshGamesServerRpc()
     {
-        foreach (var g in GameObject.FindObjectsOfType<GameLobby>())
-            RefreshGamesClientRpc(g.gameid.Value, g.gameName.Value);
+        foreach (var lobby in GameObject.FindObjectsOfType<GameLobby>())
+            RefreshGamesClientRpc(lobby.gameid.Value, lobby.gameName.Value);
     }
 
     [ClientRpc]
@@ -217,8 +217,8 @@ public class LobbyManager : NetworkBehaviour
 
     public void SetJoinInteractable(bool state)
     {
-        foreach (var g in games)
-            g.Value.interactable = state;
+        foreach (var game in games)
+            game.Value.interactable = state;
     }
 
     IEnumerator GameQueueTick()

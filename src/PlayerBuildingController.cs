@@ -166,10 +166,10 @@ public class PlayerBuildingController : NetworkBehaviour
                     Destroy(navmesh);
                 }
             }
-            AlliesConstructionYard a = buildingGhost.GetComponent<AlliesConstructionYard>();
-            if (a)
+            AlliesConstructionYard constructionYard = buildingGhost.GetComponent<AlliesConstructionYard>();
+            if (constructionYard)
             {
-                a.piecesParent.SetActive(false);
+                constructionYard.piecesParent.SetActive(false);
             }
             this.unit = unit;
             buildMode = true;

@@ -217,14 +217,14 @@ public class UI_PlayerHUD : NetworkBehaviour
             if (!productionTabs.ContainsKey(building) && !building.buildingIsDead.Value)
             {
                 tabObject = Instantiate(tabPrefab);
-                Button b = tabObject.GetComponent<Button>();
+                Button button = tabObject.GetComponent<Button>();
                 // The label is the building's index in the list at the moment the tab is created.
                 tabObject.GetComponentInChildren<TextMeshProUGUI>().text = string.Format("{0}", i);
                 // Each loop pass declares its own building variable, so every listener opens the
                 // building it was created for.
-                b.onClick.AddListener(() => SwitchTab(building, b.gameObject));
-                b.transform.SetParent(secondaryPanel.transform);
-                b.transform.position = Vector3.zero;
+                button.onClick.AddListener(() => SwitchTab(building, button.gameObject));
+                button.transform.SetParent(secondaryPanel.transform);
+                button.transform.position = Vector3.zero;
                 if (selectedTabIndex == 0)
                 {
                     tabObject.SetActive(true);
@@ -262,11 +262,11 @@ public class UI_PlayerHUD : NetworkBehaviour
             if (!infantryTabs.ContainsKey(building) && !building.buildingIsDead.Value)
             {
                 tabObject = Instantiate(tabPrefab);
-                Button b = tabObject.GetComponent<Button>();
+                Button button = tabObject.GetComponent<Button>();
                 tabObject.GetComponentInChildren<TextMeshProUGUI>().text = string.Format("{0}", i);
-                b.onClick.AddListener(() => SwitchTab(building, b.gameObject));
-                b.transform.SetParent(secondaryPanel.transform);
-                b.transform.position = Vector3.zero;
+                button.onClick.AddListener(() => SwitchTab(building, button.gameObject));
+                button.transform.SetParent(secondaryPanel.transform);
+                button.transform.position = Vector3.zero;
                 if (selectedTabIndex == 2)
                 {
                     tabObject.SetActive(true);

@@ -492,9 +492,9 @@ public class Unit : NetworkBehaviour
             if (healthUIObject != null)
             { healthUIObject.SetActive(false); }
 
-            PlayerSelectionController pc = PlayerSelectionController.instance;
-            if (pc.selectedUnits.Contains(this))
-            { pc.selectedUnits.Remove(this); }
+            PlayerSelectionController selection = PlayerSelectionController.instance;
+            if (selection.selectedUnits.Contains(this))
+            { selection.selectedUnits.Remove(this); }
         }
     }
 

@@ -26,18 +26,18 @@ public static class Utilities
 
     public static int CreateGuid(int amountOfNumbers = 9)
     {
-        List<int> vs = new List<int>();
+        List<int> digits = new List<int>();
         string value = "";
 
-        for (int s = 0; s < amountOfNumbers; s++)
+        for (int i = 0; i < amountOfNumbers; i++)
         {
-            int val = UnityEngine.Random.Range(0, 10);
-            vs.Add(val);
+            int digit = UnityEngine.Random.Range(0, 10);
+            digits.Add(digit);
         }
 
-        foreach (var item in vs)
+        foreach (var digit in digits)
         {
-            value += item;
+            value += digit;
         }
 
         return int.Parse(value);

@@ -58,11 +58,11 @@ public class XMLGameQueue : MonoBehaviour
         XmlDocument xmlDoc = new XmlDocument();
         xmlDoc.XmlResolver = null;
         xmlDoc.Load(filePath + xmlName + ".xml");
-        var n = xmlDoc.DocumentElement;
+        var root = xmlDoc.DocumentElement;
 
-        for (int i = 0; i < n.ChildNodes.Count; i++)
+        for (int i = 0; i < root.ChildNodes.Count; i++)
         {
-            foreach (XmlNode item in n.ChildNodes[i].ChildNodes)
+            foreach (XmlNode item in root.ChildNodes[i].ChildNodes)
             {
                 if (item.Name == "port")
                 {
@@ -79,11 +79,11 @@ public class XMLGameQueue : MonoBehaviour
         XmlDocument xmlDoc = new XmlDocument();
         xmlDoc.XmlResolver = null;
         xmlDoc.Load(filePath + xmlName + ".xml");
-        var n = xmlDoc.DocumentElement;
+        var root = xmlDoc.DocumentElement;
 
-        for (int i = 0; i < n.ChildNodes.Count; i++)
+        for (int i = 0; i < root.ChildNodes.Count; i++)
         {
-            foreach (XmlNode item in n.ChildNodes[i].ChildNodes)
+            foreach (XmlNode item in root.ChildNodes[i].ChildNodes)
             {
                 if (item.Name == "map")
                 {
@@ -101,41 +101,41 @@ public class XMLGameQueue : MonoBehaviour
         xmlDoc.Load(filePath + xmlName + ".xml");
 
         List<PlayerStartData> data = new List<PlayerStartData>();
-        PlayerStartData d = new PlayerStartData();
+        PlayerStartData player = new PlayerStartData();
 
-        var n = xmlDoc.DocumentElement;
+        var root = xmlDoc.DocumentElement;
 
-        for (int i = 0; i < n.ChildNodes.Count; i++)
+        for (int i = 0; i < root.ChildNodes.Count; i++)
         {
-            foreach (XmlNode item in n.ChildNodes[i].ChildNodes)
+            foreach (XmlNode item in root.ChildNodes[i].ChildNodes)
             {
                 if (item.Name == "playerName")
                 {
-                    d.playerName = item.InnerText;
+                    player.playerName = item.InnerText;
                 }
 
                 if (item.Name == "playerHwid")
                 {
-                    d.playerHwid = item.InnerText;
+                    player.playerHwid = item.InnerText;
                 }
 
                 if (item.Name == "playerFaction")
                 {
-                    d.playerFaction = int.Parse(item.InnerText);
+                    player.playerFaction = int.Parse(item.InnerText);
                 }
 
                 if (item.Name == "playerColor")
                 {
-                    d.playerColor = int.Parse(item.InnerText);
+                    player.playerColor = int.Parse(item.InnerText);
                 }
 
                 if (item.Name == "playerTeam")
                 {
-                    d.playerTeam = int.Parse(item.InnerText);
+                    player.playerTeam = int.Parse(item.InnerText);
                 }
 
             }
-            if (n.ChildNodes[i].Name == "Player") data.Add(d);
+            if (root.ChildNodes[i].Name == "Player") data.Add(player);
         }
 
         return data;
