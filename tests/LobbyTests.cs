@@ -5,11 +5,11 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 8: the master server starts. Its lobby's jobs are online (OnlineTests).
+// The master server starts. Its lobby is played online (OnlineTests).
 public class LobbyTests
 {
     [Fact]
-    public void Job8_MasterServerCreatesTheTablesHostsOnItsPortAndShowsTheLobby()
+    public void MasterServerCreatesTheTablesHostsOnItsPortAndShowsTheLobby()
     {
         Game.NewFolder();
         XMLMasterServer.Save(Directory.CreateDirectory(Game.Data()).FullName, "127.0.0.1", 7800);

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Jobs 28 and 29 in a local game: the yard at (-600, 0, -400), (960, 518) on screen, packs into an MCV and deploys again.
+// Packing and deploying in a local game: the yard at (-600, 0, -400), (960, 518) on screen, packs into an MCV and deploys again.
 public class MCVTests
 {
     const string Local = "click \"Local Game Button\"\nwait 3\n";

@@ -5,7 +5,7 @@ using Unity.Netcode.Transports.UTP;
 using UnityEngine;
 using Xunit;
 
-// Jobs 1, 2 and 7: boot, the connection to a master server that does not answer, and exit. Jobs 3-5 are online (OnlineTests).
+// Boot, the connection to a master server that does not answer, and exit. The player check and registering are online (OnlineTests).
 public class MainMenuTests
 {
     static bool Shown(string name) => Game.Find<Transform>(name) != null;
@@ -13,7 +13,7 @@ public class MainMenuTests
     static string Text(string name) => Game.Find<TextMeshProUGUI>(name).text;
 
     [Fact]
-    public void Job1_BootWritesServerXmlOnceAndOpensOnTheDisclaimer()
+    public void BootWritesServerXmlOnceAndOpensOnTheDisclaimer()
     {
         Game.Play("wait 0.5");
         Assert.Equal("127.0.0.1", XMLMasterServer.LoadAddress(Game.Data()));
@@ -28,7 +28,7 @@ public class MainMenuTests
     }
 
     [Fact]
-    public void Job2_ConnectionCountsDownFailsShutsDownAndRetries()
+    public void ConnectionCountsDownFailsShutsDownAndRetries()
     {
         Game.NewFolder();
         XMLMasterServer.Save(Directory.CreateDirectory(Game.Data()).FullName, "127.0.0.1", 7810);
@@ -54,7 +54,7 @@ public class MainMenuTests
     }
 
     [Fact]
-    public void Job7_ExitButtonQuits()
+    public void ExitButtonQuits()
     {
         Game.Play("click \"Exit Button\"\nwait 1\nscreen");
         Assert.DoesNotContain("Disclaimer Button", Game.Output.ToString());

@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
-// Jobs 3-5 and 9-17 as players run them on one machine: the master server (-server) and each client are processes
+// The player check, registering, the lobby and started games as players run them on one machine: the master server (-server) and each client are processes
 // of the built start, each in a folder of its own, each client with its own DEVICE_ID, and the master launches the
 // game server (-game) itself. Each test's master listens on a port of its own.
 public class OnlineTests : IDisposable
@@ -58,7 +58,7 @@ public class OnlineTests : IDisposable
     const string Lobby = "Button \"Create Game Button\" interactable";
 
     [Fact]
-    public void Job3_ThePlayerCheckOpensRegisterOrTheLobbyOrDisconnectsTheBanned()
+    public void ThePlayerCheckOpensRegisterOrTheLobbyOrDisconnectsTheBanned()
     {
         var master = Start(7811, null, "-server");
         Players(master, ("ann-device", "Ann"), ("eve-device", "Eve")).SetIsBanned("eve-device", "true");
@@ -77,7 +77,7 @@ public class OnlineTests : IDisposable
     }
 
     [Fact]
-    public void Job4_5_TheNameIsCheckedWhileTypedAndRegisterAddsThePlayer()
+    public void TheNameIsCheckedWhileTypedAndRegisterAddsThePlayer()
     {
         var master = Start(7812, null, "-server");
         var db = Players(master, ("bob-device", "Bob"));
@@ -106,7 +106,7 @@ public class OnlineTests : IDisposable
     }
 
     [Fact]
-    public void Job9_14_TheGameIsListedJoinedSetUpAndRemovedWhenItsHostLeaves()
+    public void TheGameIsListedJoinedSetUpAndRemovedWhenItsHostLeaves()
     {
         var (master, ann, bob) = AnnAndBob(7813);
 
@@ -145,7 +145,7 @@ public class OnlineTests : IDisposable
     }
 
     [Fact]
-    public void Job12_AClosedSlotIsSkippedAndHoldsUntilTheHostOpensIt()
+    public void AClosedSlotIsSkippedAndHoldsUntilTheHostOpensIt()
     {
         var (master, ann, bob) = AnnAndBob(7814);
         ann.Send("click \"Create Game Button\"");
@@ -173,7 +173,7 @@ public class OnlineTests : IDisposable
     }
 
     [Fact]
-    public void Job15_16_17_AStartedGameRunsOnAGameServerThatBothPlayersJoin()
+    public void AStartedGameRunsOnAGameServerThatBothPlayersJoin()
     {
         var (master, ann, bob) = AnnAndBob(7815);
         ann.Send("click \"Create Game Button\"");

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 22–27 in a local game: a barracks is built and trains three peacekeepers, which the drag box selects.
+// Selecting, moving, formations, attacks and the shield in a local game: a barracks is built and trains three peacekeepers, which the drag box selects.
 public class UnitTests
 {
     // Local game, barracks placed at (-554, 0, -403), three peacekeepers at its unit spawn (about (1327, 410) on screen).
