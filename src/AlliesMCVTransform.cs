@@ -3,7 +3,7 @@ using Unity.Netcode;
 public class AlliesMCVTransform : OtherBuilding {
     private void Update() {
         if (IsHost) {
-            if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 1 && IsHost) {
+            if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 1) {
                 if (playDefault) {
                     Rpcs.SpawnBuilding(Pointers.alliesConstructionYard, assignedHwid.Value,
                         transform.position,
